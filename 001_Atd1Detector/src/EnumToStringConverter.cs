@@ -1,0 +1,20 @@
+using System;
+using System.Windows.Data;
+
+namespace Atd1Detector
+{
+	public class EnumToStringConverter : IValueConverter
+	{
+		public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+		{
+			// Convert returns the converter parameter and ignores the bound value.
+			return parameter;
+		}
+
+		public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+		{
+			// ConvertBack parses the text as a Performance member and throws on an unknown name.
+			return Enum.Parse(typeof(Performance), value.ToString());
+		}
+	}
+}

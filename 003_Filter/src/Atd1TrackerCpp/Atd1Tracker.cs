@@ -1,0 +1,205 @@
+using System;
+using CvWrapper;
+using DetectData;
+
+namespace Atd1TrackerCpp
+{
+    public partial class Atd1Tracker : IDisposable
+    {
+        public event EventHandler OnTracking;
+        public System.ValueType current;
+
+        public DetectResult Result;
+        public bool isResetAtFixedTime;
+
+        internal unsafe CvTracker* obj;
+
+        public int resetIntervalFrame;
+
+        private double minHistDist;
+        private double minSkinRatio;
+
+        private int processed;
+
+        private int width;
+
+        private int height;
+
+        //
+        // Methods
+        //
+        private unsafe Atd1Tracker() 
+        {
+            this.processed = 0;
+            this.width = 0;
+            this.height = 0;
+            // The 352-byte block is freed here only if the call below throws; on success it
+            // belongs to obj until ReleaseTracker.
+            CvTracker* ptr = (CvTracker*)Module1.@new(352uL);
+            bool flag = false;
+            CvTracker* obj;
+            try
+            {
+                if (ptr == null)
+                {
+                    // If allocation returned null, obj stays null.
+                    obj = null;
+                }
+                else
+                {
+                    // This path passes the fixed thresholds 0.5 and 0.1 and leaves the fixed-time
+                    // reset off.
+                    obj = Module1.abc(ptr, 0.5, 0.1);
+                }
+                flag = true;
+            }
+            finally
+            {
+                if (!flag)
+                {
+                    Module1.delete((void*)ptr, 352uL);
+                }
+            }
+            this.obj = obj;
+            this.isResetAtFixedTime = false;
+            this.resetIntervalFrame = 54000;
+        }
+
+        public unsafe Atd1Tracker(double _minHistDist, double _maxNotSkinRatio, bool _isResetAtFixedTime)
+        {
+            this.processed = 0;
+            this.width = 0;
+            this.height = 0;
+            this.minHistDist = _minHistDist;
+            // Stored as a minimum skin share: a maximum non-skin ratio of 0.2 gives 0.8.
+            this.minSkinRatio = 1.0 - _maxNotSkinRatio;
+            this.isResetAtFixedTime = _isResetAtFixedTime;
+            this.resetIntervalFrame = 54000;
+            // The block is freed only if the call below throws; otherwise obj owns it.
+            CvTracker* ptr = (CvTracker*)Module1.@new(352uL);
+            bool flag = false;
+            CvTracker* obj;
+            try
+            {
+                if (ptr == null)
+                {
+                    obj = null;
+                }
+                else
+                {
+                    obj = Module1.abc(ptr, _minHistDist, 1.0 - _maxNotSkinRatio);
+                }
+                flag = true;
+            }
+            finally
+            {
+                if (!flag)
+                {
+                    Module1.delete((void*)ptr, 352uL);
+                }
+            }
+            this.obj = obj;
+        }
+
+        ~Atd1Tracker()
+        {
+            this.ReleaseTracker();
+        }
+
+        private unsafe void ReleaseTracker()
+        {
+            // obj is nulled after release, so Dispose followed by the finalizer frees the block
+            // once.
+            CvTracker* ptr = this.obj;
+            if (ptr != null)
+            {
+                CvTracker* value = ptr;
+                Module1.abb(value);
+                Module1.delete((void*)value, 352uL);
+                this.obj = null;
+            }
+        }
+
+        protected void raise_OnTracking(object sender, EventArgs e)
+        {
+            // The local copy keeps a concurrent unsubscribe from nulling the delegate between the
+            // check and the call.
+            EventHandler handler = this.OnTracking;
+            if (handler != null)
+            {
+                handler(sender, e);
+            }
+        }
+
+        /// <summary>
+        /// Returns false, keeping size and count, only when the first native byte is nonzero, Valid
+        /// holds and no timed reset is due; otherwise clears them.
+        /// </summary>
+        public unsafe bool Fail(int w, int h)
+        {
+            if (*(byte*)this.obj != 0)
+            {
+                if (this.Valid(w, h))
+                {
+                    if (!this.reset())
+                    {
+                        return false;
+                    }
+                }
+            }
+            this.width = 0;
+            this.height = 0;
+            this.processed = 0;
+            return true;
+        }
+
+        public void resetProcessedCount()
+        {
+            this.processed = 0;
+        }
+
+        private bool reset()
+        {
+            bool result;
+            if (!this.isResetAtFixedTime)
+            {
+                result = false;
+            }
+            else
+            {
+                // Strictly greater: a count equal to resetIntervalFrame does not trigger a reset.
+                if (this.processed > this.resetIntervalFrame)
+                {
+                    this.processed = 0;
+                    // A zero size makes changeResolution report a change for any nonzero frame
+                    // size.
+                    this.width = 0;
+                    this.height = 0;
+                    result = true;
+                }
+                else
+                {
+                    result = false;
+                }
+            }
+            return result;
+        }
+
+        private bool changeResolution(int w, int h)
+        {
+            // Either dimension differing counts: 1920x1080 against 1920x720 is a change.
+            return w != this.width || h != this.height;
+        }
+
+        protected virtual void Dispose(bool disposing)
+        {
+            this.ReleaseTracker();
+        }
+
+        public void Dispose()
+        {
+            this.Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+    }
+}

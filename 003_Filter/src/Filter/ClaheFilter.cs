@@ -1,0 +1,55 @@
+using System;
+using CvClahe;
+
+namespace Filter
+{
+    /// <summary>
+    /// Holds a pointer to a 16-byte native block set up in the constructor.
+    /// </summary>
+    public class ClaheFilter : IDisposable
+    {
+        private unsafe ClaheWrapper* w;
+
+        //
+        // Methods
+        //
+        public unsafe ClaheFilter()
+        {
+            // The 16-byte block is freed here only if the call below throws; a null allocation
+            // leaves w null.
+            ClaheWrapper* ptr = (ClaheWrapper*)Module1.@new(unchecked ((ulong)(0x10)));
+            bool flag = false;
+            ClaheWrapper* value;
+            try
+            {
+                if (ptr == null)
+                {
+                    value = null;
+                }
+                else
+                {
+                    value = Module1.abh(ptr);
+                }
+                flag = true;
+            }
+            finally
+            {
+                if (!flag)
+                {
+                    Module1.delete(ptr, unchecked ((ulong)(0x10)));
+                }
+            }
+            this.w = value;
+        }
+
+        protected virtual void Dispose(bool disposing)
+        {
+        }
+
+        public void Dispose()
+        {
+            this.Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+    }
+}

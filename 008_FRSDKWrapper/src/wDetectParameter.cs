@@ -1,0 +1,65 @@
+using System;
+
+namespace FRSDKWrapper
+{
+    /// <summary>
+    /// Wraps native detection settings. The 12-byte block is freed only when isResponsible marks
+    /// this wrapper as its owner.
+    /// </summary>
+    public class wDetectParameter : IDisposable
+    {
+        internal bool isResponsible;
+        internal unsafe Canon.CFRL.DetectParameter* nativePointer;
+
+        ~wDetectParameter()
+        {
+            this.Dispose(false);
+        }
+
+        private unsafe void FreeNativeMemory()
+        {
+            if (this.isResponsible)
+            {
+                var p = this.nativePointer;
+                if (p != null)
+                {
+                    // Native cleanup runs before the delete. Nulling the pointer makes repeated
+                    // Dispose or finalization a no-op.
+                    var ptr = p;
+                    Module1.btj(ptr);
+                    Module1.delete(ptr, 12ul);
+                    this.nativePointer = null;
+                }
+            }
+        }
+
+        public unsafe int MinFaceWidth
+        {
+            get
+            {
+                // MinFaceWidth is the first 32-bit field of the settings block.
+                return *(int*)this.nativePointer;
+            }
+            set
+            {
+                *(int*)this.nativePointer = value;
+            }
+        }
+
+        protected virtual void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                this.FreeNativeMemory();
+                return;
+            }
+            this.FreeNativeMemory();
+        }
+
+        public void Dispose()
+        {
+            this.Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+    }
+}

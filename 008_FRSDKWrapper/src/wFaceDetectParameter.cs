@@ -1,0 +1,66 @@
+using System;
+
+namespace FRSDKWrapper
+{
+    /// <summary>
+    /// Wraps native face detection settings and frees the 16-byte block only when isResponsible
+    /// marks this wrapper as its owner.
+    /// </summary>
+    public class wFaceDetectParameter : IDisposable
+    {
+        internal bool isResponsible;
+        internal unsafe Canon.CFRL.FaceDetectParameter* nativePointer;
+
+        ~wFaceDetectParameter()
+        {
+            this.Dispose(false);
+        }
+
+        private unsafe void FreeNativeMemory()
+        {
+            if (this.isResponsible)
+            {
+                var p = this.nativePointer;
+                if (p != null)
+                {
+                    // Native cleanup runs before the delete. Nulling the pointer keeps a second
+                    // Dispose from freeing twice.
+                    var ptr = p;
+                    Module1.btf(ptr);
+                    Module1.delete(ptr, 16ul);
+                    this.nativePointer = null;
+                }
+            }
+        }
+
+        public unsafe bool TrackEnable
+        {
+            get
+            {
+                // TrackEnable is the first byte. Any nonzero byte reads as true, and the setter
+                // writes a single bool byte.
+                return *(byte*) this.nativePointer != 0;
+            }
+            set
+            {
+                *(bool*) this.nativePointer = value;
+            }
+        }
+
+        protected virtual void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                this.FreeNativeMemory();
+                return;
+            }
+            this.FreeNativeMemory();
+        }
+
+        public void Dispose()
+        {
+            this.Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+    }
+}

@@ -1,0 +1,62 @@
+using System;
+
+namespace FRSDKWrapper
+{
+    /// <summary>
+    /// Wraps a native face point of 16 bytes and frees it only when isResponsible marks this
+    /// wrapper as its owner.
+    /// </summary>
+    public class wFacePoint : IDisposable
+    {
+        internal bool isResponsible;
+        internal unsafe Canon.CFRL.FacePoint* nativePointer;
+
+        ~wFacePoint()
+        {
+            this.Dispose(false);
+        }
+
+        private unsafe void FreeNativeMemory()
+        {
+            if (this.isResponsible)
+            {
+                var p = this.nativePointer;
+                if (p != null)
+                {
+                    // Native cleanup runs before the delete. Nulling the pointer keeps a second
+                    // Dispose from freeing twice.
+                    var ptr = p;
+                    Module1.bsz(ptr);
+                    Module1.delete(ptr, 16ul);
+                    this.nativePointer = null;
+                }
+            }
+        }
+
+        public unsafe wPoint Point
+        {
+            get
+            {
+                // The point is taken from the start of the face point block.
+                var wPoint = new wPoint((Canon.CFRL.Point*) this.nativePointer);
+                return wPoint;
+            }
+        }
+
+        protected virtual void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                this.FreeNativeMemory();
+                return;
+            }
+            this.FreeNativeMemory();
+        }
+
+        public void Dispose()
+        {
+            this.Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+    }
+}

@@ -1,0 +1,51 @@
+using System;
+
+namespace FRSDKWrapper
+{
+    /// <summary>
+    /// Wraps a native image and frees its 40-byte block only when this wrapper owns it.
+    /// </summary>
+    public class wImage : IDisposable
+    {
+        internal bool isResponsible;
+        internal unsafe Canon.CFRL.Image* nativePointer;
+
+        ~wImage()
+        {
+            this.Dispose(false);
+        }
+
+        private unsafe void FreeNativeMemory()
+        {
+            if (this.isResponsible)
+            {
+                var p = this.nativePointer;
+                if (p != null)
+                {
+                    // Native cleanup runs before the delete. Nulling the pointer keeps a second
+                    // Dispose from freeing twice.
+                    var ptr = p;
+                    Module1.btl(ptr);
+                    Module1.delete(ptr, 40ul);
+                    this.nativePointer = null;
+                }
+            }
+        }
+
+        protected virtual void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                this.FreeNativeMemory();
+                return;
+            }
+            this.FreeNativeMemory();
+        }
+
+        public void Dispose()
+        {
+            this.Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+    }
+}

@@ -1,0 +1,80 @@
+using System;
+
+namespace FRSDKWrapper
+{
+    public partial class wMatchingResult : IDisposable
+    {
+        /// <summary>
+        /// Wraps a native matching result of 48 bytes and frees it only when isResponsible marks
+        /// this wrapper as its owner.
+        /// </summary>
+        internal bool isResponsible;
+        internal unsafe Canon.CFRL.MatchingResult* nativePointer;
+
+        ~wMatchingResult()
+        {
+            this.Dispose(false);
+        }
+
+        private unsafe void FreeNativeMemory()
+        {
+            if (this.isResponsible)
+            {
+                var p = this.nativePointer;
+                if (p != null)
+                {
+                    // Native cleanup runs before the delete. Nulling the pointer keeps a second
+                    // Dispose from freeing twice.
+                    var ptr = p;
+                    Module1.bsl(ptr);
+                    Module1.delete(ptr, 48ul);
+                    this.nativePointer = null;
+                }
+            }
+        }
+
+        public unsafe wFaceDetection Face
+        {
+            get
+            {
+                // The face detection is taken from the start of the matching result block.
+                var wFaceDetection = new wFaceDetection((Canon.CFRL.FaceDetection*) this.nativePointer);
+                return wFaceDetection;
+            }
+        }
+
+        public virtual unsafe bool Equals(object target)
+        {
+            // A null target throws NullReferenceException, and a target of another type throws
+            // InvalidCastException.
+            var result = (wMatchingResult) target;
+            var wFaceDetection = new wFaceDetection((Canon.CFRL.FaceDetection*) result.nativePointer);
+            var wFaceDetection2 = new wFaceDetection((Canon.CFRL.FaceDetection*) this.nativePointer);
+            return (wFaceDetection2.Equals(wFaceDetection) && this.Data.Equals(result.Data));
+        }
+
+        public virtual unsafe int GetHashCode()
+        {
+            var wFaceDetection = new wFaceDetection((Canon.CFRL.FaceDetection*) this.nativePointer);
+            // Combines Data and the face wrapper with XOR, the same two parts that Equals
+            // compares.
+            return this.Data.GetHashCode() ^ wFaceDetection.GetHashCode();
+        }
+
+        protected virtual void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                this.FreeNativeMemory();
+                return;
+            }
+            this.FreeNativeMemory();
+        }
+
+        public void Dispose()
+        {
+            this.Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+    }
+}

@@ -1,0 +1,67 @@
+using System;
+
+namespace FRSDKWrapper
+{
+    /// <summary>
+    /// Wraps a native register result of 144 bytes and frees it only when isResponsible marks this
+    /// wrapper as its owner.
+    /// </summary>
+    public class wRegisterResult : IDisposable
+    {
+        internal bool isResponsible;
+        internal unsafe Canon.CFRL.RegisterResult* nativePointer;
+
+        ~wRegisterResult()
+        {
+            this.Dispose(false);
+        }
+
+        private unsafe void FreeNativeMemory()
+        {
+            if (this.isResponsible)
+            {
+                var p = this.nativePointer;
+                if (p != null)
+                {
+                    var ptr = p;
+                    Module1.bsq(ptr);
+                    Module1.delete(ptr, 144ul);
+                    this.nativePointer = null;
+                }
+            }
+        }
+
+        public unsafe wDetectResult Result
+        {
+            get
+            {
+                // Each get builds a new wDetectResult with its own 104-byte block from the start
+                // of this one. The caller should dispose it.
+                var wDetectResult = new wDetectResult((Canon.CFRL.DetectResult*) this.nativePointer);
+                return wDetectResult;
+            }
+            set
+            {
+                // Writes through the start of this block using value's pointer. A null value
+                // throws NullReferenceException.
+                Module1.auj((Canon.CFRL.DetectResult*) this.nativePointer, value.nativePointer);
+            }
+        }
+
+        protected virtual void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                this.FreeNativeMemory();
+                return;
+            }
+            this.FreeNativeMemory();
+        }
+
+        public void Dispose()
+        {
+            this.Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+    }
+}
