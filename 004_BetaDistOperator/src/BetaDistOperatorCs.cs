@@ -9,7 +9,7 @@ namespace BetaDistOperator
     {
         public static double[] Fitting(double[] datas)
         {
-            return null;
+            return EM_Beta(datas);
         }
 
         private static readonly Func<double[], Func<double, double>> BetaDist = new Func<double[], Func<double, double>>((param) => {
