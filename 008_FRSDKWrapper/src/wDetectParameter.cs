@@ -11,6 +11,21 @@ namespace FRSDKWrapper
         internal bool isResponsible;
         internal unsafe Canon.CFRL.DetectParameter* nativePointer;
 
+        public unsafe wDetectParameter()
+        {
+            this.isResponsible = true;
+            this.nativePointer = (Canon.CFRL.DetectParameter*) Module1.@new(12ul);
+        }
+
+        /// <summary>
+        /// Shares p's block without taking ownership.
+        /// </summary>
+        public unsafe wDetectParameter(Canon.CFRL.DetectParameter* p)
+        {
+            this.isResponsible = false;
+            this.nativePointer = p;
+        }
+
         ~wDetectParameter()
         {
             this.Dispose(false);
@@ -46,6 +61,33 @@ namespace FRSDKWrapper
             }
         }
 
+        public unsafe wDetectionSensitivity Level
+        {
+            get
+            {
+                return (wDetectionSensitivity) (*(int*) ((byte*) this.nativePointer + 4));
+            }
+            set
+            {
+                *(int*) ((byte*) this.nativePointer + 4) = (int) value;
+            }
+        }
+
+        /// <summary>
+        /// A value of 0 or less sets no upper limit.
+        /// </summary>
+        public unsafe int MaxFaceWidth
+        {
+            get
+            {
+                return *(int*) ((byte*) this.nativePointer + 8);
+            }
+            set
+            {
+                *(int*) ((byte*) this.nativePointer + 8) = value;
+            }
+        }
+
         protected virtual void Dispose(bool disposing)
         {
             if (disposing)
@@ -61,5 +103,12 @@ namespace FRSDKWrapper
             this.Dispose(true);
             GC.SuppressFinalize(this);
         }
+    }
+
+    public enum wDetectionSensitivity
+    {
+        HIGH,
+        STANDARD,
+        LOW
     }
 }

@@ -49,6 +49,38 @@ namespace FRSDKWrapper
             this.Dispose(false);
         }
 
+        private unsafe void FreeNativeMemory()
+        {
+            if (this.isResponsible)
+            {
+                var p = this.nativePointer;
+                if (p != null)
+                {
+                    Module1.delete(p, 104ul);
+                    this.nativePointer = null;
+                }
+            }
+        }
+
+        public unsafe wFaceDetection Face
+        {
+            get
+            {
+                // The face detection is taken from the start of the detect result block.
+                var wFaceDetection = new wFaceDetection((Canon.CFRL.FaceDetection*) this.nativePointer);
+                return wFaceDetection;
+            }
+        }
+
+        /// <summary>
+        /// The face parts follow the 20-byte face detection; the wrapper shares this block.
+        /// </summary>
+        public unsafe wFacePartsDetection GetFaceParts()
+        {
+            var wFacePartsDetection = new wFacePartsDetection((Canon.CFRL.FacePartsDetection*) ((byte*) this.nativePointer + 20));
+            return wFacePartsDetection;
+        }
+
         protected virtual void Dispose(bool disposing)
         {
             if (disposing)

@@ -21,6 +21,15 @@ namespace FRSDKWrapper
             this.nativePointer = rhs.nativePointer;
         }
 
+        /// <summary>
+        /// Takes ownership of p, a block the recognizer's calls have filled.
+        /// </summary>
+        internal unsafe wERROR_CODE(Canon.CFRL.ERROR_CODE* p)
+        {
+            this.isResponsible = true;
+            this.nativePointer = p;
+        }
+
         ~wERROR_CODE()
         {
             this.Dispose(false);
@@ -73,6 +82,15 @@ namespace FRSDKWrapper
             set
             {
                 *(int*) this.nativePointer = (int) value;
+            }
+        }
+
+        public unsafe int Code
+        {
+            get
+            {
+                // The detail code is the second 32-bit int of the native block.
+                return *((int*) this.nativePointer + 1);
             }
         }
 

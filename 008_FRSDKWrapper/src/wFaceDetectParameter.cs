@@ -11,6 +11,21 @@ namespace FRSDKWrapper
         internal bool isResponsible;
         internal unsafe Canon.CFRL.FaceDetectParameter* nativePointer;
 
+        public unsafe wFaceDetectParameter()
+        {
+            this.isResponsible = true;
+            this.nativePointer = (Canon.CFRL.FaceDetectParameter*) Module1.@new(16ul);
+        }
+
+        /// <summary>
+        /// Shares p's block without taking ownership.
+        /// </summary>
+        public unsafe wFaceDetectParameter(Canon.CFRL.FaceDetectParameter* p)
+        {
+            this.isResponsible = false;
+            this.nativePointer = p;
+        }
+
         ~wFaceDetectParameter()
         {
             this.Dispose(false);
@@ -44,6 +59,23 @@ namespace FRSDKWrapper
             set
             {
                 *(bool*) this.nativePointer = value;
+            }
+        }
+
+        /// <summary>
+        /// The detection settings start at byte 4. The getter shares this block; the setter copies
+        /// value's 12 bytes in.
+        /// </summary>
+        public unsafe wDetectParameter DetectParameter
+        {
+            get
+            {
+                var wDetectParameter = new wDetectParameter((Canon.CFRL.DetectParameter*) ((byte*) this.nativePointer + 4));
+                return wDetectParameter;
+            }
+            set
+            {
+                *(Canon.CFRL.DetectParameter*) ((byte*) this.nativePointer + 4) = *value.nativePointer;
             }
         }
 

@@ -11,6 +11,15 @@ namespace FRSDKWrapper
         internal bool isResponsible;
         internal unsafe Canon.CFRL.FaceDetection* nativePointer;
 
+        /// <summary>
+        /// Shares p's block without taking ownership.
+        /// </summary>
+        public unsafe wFaceDetection(Canon.CFRL.FaceDetection* p)
+        {
+            this.isResponsible = false;
+            this.nativePointer = p;
+        }
+
         ~wFaceDetection()
         {
             this.Dispose(false);
@@ -41,6 +50,34 @@ namespace FRSDKWrapper
                 var wRect = new wRect((Canon.CFRL.Rect*) this.nativePointer);
                 return wRect;
             }
+        }
+
+        public unsafe int Likelihood
+        {
+            get
+            {
+                // The likelihood follows the 16-byte rectangle.
+                return *(int*) ((byte*) this.nativePointer + 16);
+            }
+        }
+
+        /// <summary>
+        /// Two detections are equal when their rectangles and likelihoods are, whichever block
+        /// holds them.
+        /// </summary>
+        public override bool Equals(object obj)
+        {
+            var other = obj as wFaceDetection;
+            if (other == null) return false;
+            var r = this.Rect;
+            var o = other.Rect;
+            return r.X == o.X && r.Y == o.Y && r.Width == o.Width && r.Height == o.Height && this.Likelihood == other.Likelihood;
+        }
+
+        public override int GetHashCode()
+        {
+            var r = this.Rect;
+            return ((r.X * 397 ^ r.Y) * 397 ^ r.Width) * 397 ^ r.Height;
         }
 
         protected virtual void Dispose(bool disposing)

@@ -11,6 +11,15 @@ namespace FRSDKWrapper
         internal bool isResponsible;
         internal unsafe Canon.CFRL.MatchingData* nativePointer;
 
+        /// <summary>
+        /// Shares p's block without taking ownership.
+        /// </summary>
+        public unsafe wMatchingData(Canon.CFRL.MatchingData* p)
+        {
+            this.isResponsible = false;
+            this.nativePointer = p;
+        }
+
         ~wMatchingData()
         {
             this.Dispose(false);
@@ -43,6 +52,16 @@ namespace FRSDKWrapper
             set
             {
                 *(int*) this.nativePointer = value;
+            }
+        }
+
+        public unsafe wRegistration Registration
+        {
+            get
+            {
+                // The registration follows the score at the next 8-byte boundary.
+                var wRegistration = new wRegistration((Canon.CFRL.Registration*) ((byte*) this.nativePointer + 8));
+                return wRegistration;
             }
         }
 

@@ -11,6 +11,15 @@ namespace FRSDKWrapper
         internal bool isResponsible;
         internal unsafe Canon.CFRL.MatchingResult* nativePointer;
 
+        /// <summary>
+        /// Shares p's block without taking ownership.
+        /// </summary>
+        public unsafe wMatchingResult(Canon.CFRL.MatchingResult* p)
+        {
+            this.isResponsible = false;
+            this.nativePointer = p;
+        }
+
         ~wMatchingResult()
         {
             this.Dispose(false);
@@ -40,6 +49,24 @@ namespace FRSDKWrapper
                 // The face detection is taken from the start of the matching result block.
                 var wFaceDetection = new wFaceDetection((Canon.CFRL.FaceDetection*) this.nativePointer);
                 return wFaceDetection;
+            }
+        }
+
+        /// <summary>
+        /// The matches, best first; each wrapper shares this block's array.
+        /// </summary>
+        public unsafe wMatchingData[] Data
+        {
+            get
+            {
+                var begin = *(Canon.CFRL.MatchingData**) ((byte*) this.nativePointer + 24);
+                var end = *(Canon.CFRL.MatchingData**) ((byte*) this.nativePointer + 32);
+                var data = new wMatchingData[end - begin];
+                for (var i = 0; i < data.Length; i++)
+                {
+                    data[i] = new wMatchingData(begin + i);
+                }
+                return data;
             }
         }
 

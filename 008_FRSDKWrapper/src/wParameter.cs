@@ -11,6 +11,12 @@ namespace FRSDKWrapper
         internal bool isResponsible;
         internal unsafe Canon.CFRL.Parameter* nativePointer;
 
+        public unsafe wParameter()
+        {
+            this.isResponsible = true;
+            this.nativePointer = (Canon.CFRL.Parameter*) Module1.@new(48ul);
+        }
+
         ~wParameter()
         {
             this.Dispose(false);
@@ -37,9 +43,29 @@ namespace FRSDKWrapper
         {
             get
             {
-                // Path is read-only, and each get converts the native string at the start of the
-                // block.
+                // Each get converts the native string at the start of the block.
                 return Module1.att((std.cp*) this.nativePointer);
+            }
+            set
+            {
+                Module1.StringAssign((std.cp*) this.nativePointer, value);
+            }
+        }
+
+        /// <summary>
+        /// The face detection settings follow the 32-byte path. The getter shares this block, so
+        /// writes through it stay; the setter copies value's 16 bytes in.
+        /// </summary>
+        public unsafe wFaceDetectParameter Parameter
+        {
+            get
+            {
+                var wFaceDetectParameter = new wFaceDetectParameter((Canon.CFRL.FaceDetectParameter*) ((byte*) this.nativePointer + 32));
+                return wFaceDetectParameter;
+            }
+            set
+            {
+                *(Canon.CFRL.FaceDetectParameter*) ((byte*) this.nativePointer + 32) = *value.nativePointer;
             }
         }
 

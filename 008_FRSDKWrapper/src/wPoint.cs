@@ -11,6 +11,15 @@ namespace FRSDKWrapper
         internal bool isResponsible;
         internal unsafe Canon.CFRL.Point* nativePointer;
 
+        /// <summary>
+        /// Shares p's block without taking ownership.
+        /// </summary>
+        public unsafe wPoint(Canon.CFRL.Point* p)
+        {
+            this.isResponsible = false;
+            this.nativePointer = p;
+        }
+
         ~wPoint()
         {
             this.Dispose(false);

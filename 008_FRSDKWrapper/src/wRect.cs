@@ -11,6 +11,15 @@ namespace FRSDKWrapper
         internal bool isResponsible;
         internal unsafe Canon.CFRL.Rect* nativePointer;
 
+        /// <summary>
+        /// Shares p's block without taking ownership.
+        /// </summary>
+        public unsafe wRect(Canon.CFRL.Rect* p)
+        {
+            this.isResponsible = false;
+            this.nativePointer = p;
+        }
+
         ~wRect()
         {
             this.Dispose(false);
@@ -43,6 +52,42 @@ namespace FRSDKWrapper
             set
             {
                 *(int*) this.nativePointer = value;
+            }
+        }
+
+        public unsafe int Y
+        {
+            get
+            {
+                return *(int*) ((byte*) this.nativePointer + 4);
+            }
+            set
+            {
+                *(int*) ((byte*) this.nativePointer + 4) = value;
+            }
+        }
+
+        public unsafe int Width
+        {
+            get
+            {
+                return *(int*) ((byte*) this.nativePointer + 8);
+            }
+            set
+            {
+                *(int*) ((byte*) this.nativePointer + 8) = value;
+            }
+        }
+
+        public unsafe int Height
+        {
+            get
+            {
+                return *(int*) ((byte*) this.nativePointer + 12);
+            }
+            set
+            {
+                *(int*) ((byte*) this.nativePointer + 12) = value;
             }
         }
 

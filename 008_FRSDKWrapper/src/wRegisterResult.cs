@@ -11,6 +11,15 @@ namespace FRSDKWrapper
         internal bool isResponsible;
         internal unsafe Canon.CFRL.RegisterResult* nativePointer;
 
+        /// <summary>
+        /// Shares p's block without taking ownership.
+        /// </summary>
+        public unsafe wRegisterResult(Canon.CFRL.RegisterResult* p)
+        {
+            this.isResponsible = false;
+            this.nativePointer = p;
+        }
+
         ~wRegisterResult()
         {
             this.Dispose(false);
@@ -45,6 +54,16 @@ namespace FRSDKWrapper
                 // Writes through the start of this block using value's pointer. A null value
                 // throws NullReferenceException.
                 Module1.auj((Canon.CFRL.DetectResult*) this.nativePointer, value.nativePointer);
+            }
+        }
+
+        public unsafe wRegistration Registration
+        {
+            get
+            {
+                // The registration follows the 104-byte detect result.
+                var wRegistration = new wRegistration((Canon.CFRL.Registration*) ((byte*) this.nativePointer + 104));
+                return wRegistration;
             }
         }
 

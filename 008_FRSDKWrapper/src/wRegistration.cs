@@ -11,6 +11,15 @@ namespace FRSDKWrapper
         internal bool isResponsible;
         internal unsafe Canon.CFRL.Registration* nativePointer;
 
+        /// <summary>
+        /// Shares p's block without taking ownership.
+        /// </summary>
+        public unsafe wRegistration(Canon.CFRL.Registration* p)
+        {
+            this.isResponsible = false;
+            this.nativePointer = p;
+        }
+
         ~wRegistration()
         {
             this.Dispose(false);
@@ -40,6 +49,15 @@ namespace FRSDKWrapper
                 // Uuid is read-only, and each get converts the native string at the start of the
                 // block.
                 return Module1.att((std.cp*) this.nativePointer);
+            }
+        }
+
+        public unsafe int GroupId
+        {
+            get
+            {
+                // GroupId follows the 32-byte native string.
+                return *(int*) ((byte*) this.nativePointer + 32);
             }
         }
 

@@ -11,6 +11,12 @@ namespace FRSDKWrapper
         internal bool isResponsible;
         internal unsafe Canon.CFRL.SimilarityParameter* nativePointer;
 
+        public unsafe wSimilarityParameter()
+        {
+            this.isResponsible = true;
+            this.nativePointer = (Canon.CFRL.SimilarityParameter*) Module1.@new(12ul);
+        }
+
         ~wSimilarityParameter()
         {
             this.Dispose(false);
