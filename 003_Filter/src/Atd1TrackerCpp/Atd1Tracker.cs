@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using CvWrapper;
 using DetectData;
 
@@ -183,6 +184,95 @@ namespace Atd1TrackerCpp
                 }
             }
             return result;
+        }
+
+        /// <summary>
+        /// The frame size is the one tracking started on.
+        /// </summary>
+        public bool Valid(int w, int h)
+        {
+            return !this.changeResolution(w, h);
+        }
+
+        /// <summary>
+        /// 検出した顔で追跡を始める。顔の肌色率が下限に届かなければ始めない。
+        /// </summary>
+        public unsafe bool Start(byte[] bgr24, int w, int h, Rectangle face)
+        {
+            bool tracking;
+            fixed (byte* p = bgr24)
+            {
+                tracking = Module1.TrackerStart(this.obj, p, w, h, face.X, face.Y, face.Width, face.Height);
+            }
+            this.width = w;
+            this.height = h;
+            this.processed = 0;
+            this.current = this.Window;
+            return tracking;
+        }
+
+        /// <summary>
+        /// 1フレーム追跡する。追跡できたら current と Result を更新して OnTracking を発行する。
+        /// 見失ったら false を返し、Fail が true になる。
+        /// </summary>
+        public unsafe bool Track(byte[] bgr24, int w, int h, DateTime timeStamp)
+        {
+            if (this.Fail(w, h))
+            {
+                return false;
+            }
+            bool tracking;
+            fixed (byte* p = bgr24)
+            {
+                tracking = Module1.TrackerTrack(this.obj, p, w, h);
+            }
+            this.processed++;
+            if (!tracking)
+            {
+                return false;
+            }
+            this.current = this.Window;
+            this.SetResult((Rectangle) this.current, timeStamp);
+            this.raise_OnTracking(this, EventArgs.Empty);
+            return true;
+        }
+
+        /// <summary>
+        /// 画像中の矩形の肌色率
+        /// </summary>
+        public static unsafe double SkinRatio(byte[] bgr24, int w, int h, Rectangle rect)
+        {
+            fixed (byte* p = bgr24)
+            {
+                return Module1.SkinRatio(p, w, h, rect.X, rect.Y, rect.Width, rect.Height);
+            }
+        }
+
+        private unsafe Rectangle Window
+        {
+            get
+            {
+                return new Rectangle(this.obj->X, this.obj->Y, this.obj->Width, this.obj->Height);
+            }
+        }
+
+        private void SetResult(Rectangle rect, DateTime timeStamp)
+        {
+            var face = new DetectFace
+            {
+                X = rect.X,
+                Y = rect.Y,
+                Width = rect.Width,
+                Height = rect.Height,
+                Similarities = new System.Collections.Generic.Dictionary<string, double>(),
+                Certified = true
+            };
+            this.Result = new DetectResult
+            {
+                Status = RecognizeStatuses.FaceTracking,
+                TimeStamp = timeStamp,
+                Faces = new[] { face }
+            };
         }
 
         private bool changeResolution(int w, int h)

@@ -42,6 +42,17 @@ namespace Filter
             this.w = value;
         }
 
+        /// <summary>
+        /// Equalises the contrast of a BGR24 image (rows without padding) in place.
+        /// </summary>
+        public unsafe void Apply(byte[] bgr24, int width, int height)
+        {
+            fixed (byte* p = bgr24)
+            {
+                Module1.ClaheApply(this.w, p, width, height);
+            }
+        }
+
         protected virtual void Dispose(bool disposing)
         {
         }
