@@ -1,7 +1,6 @@
 using System.ComponentModel;
 
 using Atd1Detector.Properties;
-using Atd1Detector.Animations;
 
 namespace Atd1Detector
 {

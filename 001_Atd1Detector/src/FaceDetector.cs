@@ -48,7 +48,7 @@ namespace Atd1Detector
                 _detectParameter.MinFaceWidth = value;
             }
         }
-        public DetectSensitivityLevel SensitibityLevel { set => _initParameter.Parameter.DetectParameter.Level = value; get => _initParameter.Parameter.DetectParameter.Level; }
+        public DetectSensitivityLevel SensitibityLevel { set => _initParameter.Parameter.DetectParameter.Level = (wDetectionSensitivity)value; get => (DetectSensitivityLevel)_initParameter.Parameter.DetectParameter.Level; }
         public bool CanDetect => true;
         public bool CanRegist => true;
         public bool CanRecognize => RegistFaceCount > 0;
@@ -141,15 +141,15 @@ namespace Atd1Detector
         private static void OnDoDefault(object sender, EventArgs e) { }
 
         /// <summary>
-        /// Always returns false; when faces are enrolled it only checks that the lock is free
-        /// within 10 seconds.
+        /// The library writes the dictionary file at every enrolment and deletion, so with faces
+        /// enrolled this reports success once the lock is free within 10 seconds.
         /// </summary>
         public bool SaveDictionary()
         {
             if (!CanRecognize) return false;
             if (!Monitor.TryEnter(_locked, 10000)) return false;
             Monitor.Exit(_locked);
-            return false;
+            return true;
         }
 
         public bool RemoveDictionary()

@@ -54,6 +54,13 @@ namespace Atd1Detector
         /// <summary>
         /// トラッキング型認証中
         /// </summary>
-        Tracking
+        Tracking,
+
+        // 呼び出し側の英語名
+        SEARCH = Init,
+        CAPTURE = Take,
+        REGIST = Regist,
+        DETECT = Detect,
+        TRACKING = Tracking
     }
 }

@@ -58,7 +58,7 @@ namespace Atd1Detector.Results
                 RecognizeStatuses status = CalcStatus(Status);
                 if (status != Status)
                 {
-                    Status = CalcStatus(Status);
+                    Status = status;
                     StatusChanged = value;
                 }
             }

@@ -45,7 +45,7 @@ namespace Atd1Detector.Results
                     strAll = file.ReadToEnd();
                 }
 
-                // Splits on CRLF only, matching WriteLine on Windows; a malformed number throws
+                // Splits on CRLF only, the line end Save writes; a malformed number throws
                 // and leaves the queue unchanged.
                 var arrayReadText =
                     Array.ConvertAll(strAll.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries), Convert.ToDouble);
@@ -63,7 +63,7 @@ namespace Atd1Detector.Results
             try
             {
                 //読み込んだファイルに書き込み
-                using (var file = new StreamWriter(filepath,false, System.Text.Encoding.GetEncoding("Shift_JIS")))
+                using (var file = new StreamWriter(filepath,false, System.Text.Encoding.GetEncoding("Shift_JIS")) { NewLine = "\r\n" })
                 {
                     foreach (var d in _queue)
                     {
@@ -77,10 +77,12 @@ namespace Atd1Detector.Results
             }
         }
 
+        /// <summary>
+        /// 蓄積した類似度にベータ分布を当てはめる (alpha, beta)
+        /// </summary>
         public double[] Learning()
         {
-            //dummy
-            return new[] { 1d, 2d };
+            return BetaDistOperator.BetaDistOperatorCs.Fitting(GetQueueByArray());
         }
     }
 }

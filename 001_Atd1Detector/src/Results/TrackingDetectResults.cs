@@ -10,6 +10,9 @@ namespace Atd1Detector.Results
     {
         public TrackingDetectResult(DefaultDetectResult result):base(result.Faces)
         {
+            TimeStamp = result.TimeStamp;
+            Source = result.Source;
+            Target = result.Target;
         }
     }
 
