@@ -48,7 +48,7 @@ namespace Atd1Detector
         /// <summary>
         /// 顔辞書と類似度の保存先
         /// </summary>
-        public static string DataFolder => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Atd1", "Atd1Detector");
+        private static string DataFolder => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Atd1", "Atd1Detector");
         private static string DictionaryPath => Path.Combine(DataFolder, "dictionary.dat");
         private static string SimilaritiesPath => Path.Combine(DataFolder, "similarities.txt");
 

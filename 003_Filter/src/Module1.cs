@@ -176,9 +176,7 @@ internal static unsafe class Module1
         p->Y = y;
         p->Width = w;
         p->Height = h;
-        p->HistDist = 0;
-        p->SkinRatio = Measure(bgr, width, x, y, w, h, p->Hist);
-        p->Tracking = (byte) (p->SkinRatio >= p->MinSkinRatio ? 1 : 0);
+        p->Tracking = (byte) (Measure(bgr, width, x, y, w, h, p->Hist) >= p->MinSkinRatio ? 1 : 0);
         return p->Tracking != 0;
     }
 
@@ -219,11 +217,10 @@ internal static unsafe class Module1
         p->X = x;
         p->Y = y;
         var hist = stackalloc float[CvTracker.Bins];
-        p->SkinRatio = Measure(bgr, width, x, y, w, h, hist);
+        var skinRatio = Measure(bgr, width, x, y, w, h, hist);
         double bc = 0;
         for (var i = 0; i < CvTracker.Bins; i++) bc += Math.Sqrt(hist[i] * p->Hist[i]);
-        p->HistDist = Math.Sqrt(Math.Max(0, 1 - bc));
-        if (p->HistDist > p->MaxHistDist || p->SkinRatio < p->MinSkinRatio) p->Tracking = 0;
+        if (Math.Sqrt(Math.Max(0, 1 - bc)) > p->MaxHistDist || skinRatio < p->MinSkinRatio) p->Tracking = 0;
         return p->Tracking != 0;
     }
 

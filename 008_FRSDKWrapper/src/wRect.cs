@@ -61,10 +61,6 @@ namespace FRSDKWrapper
             {
                 return *(int*) ((byte*) this.nativePointer + 4);
             }
-            set
-            {
-                *(int*) ((byte*) this.nativePointer + 4) = value;
-            }
         }
 
         public unsafe int Width
@@ -73,10 +69,6 @@ namespace FRSDKWrapper
             {
                 return *(int*) ((byte*) this.nativePointer + 8);
             }
-            set
-            {
-                *(int*) ((byte*) this.nativePointer + 8) = value;
-            }
         }
 
         public unsafe int Height
@@ -84,10 +76,6 @@ namespace FRSDKWrapper
             get
             {
                 return *(int*) ((byte*) this.nativePointer + 12);
-            }
-            set
-            {
-                *(int*) ((byte*) this.nativePointer + 12) = value;
             }
         }
 

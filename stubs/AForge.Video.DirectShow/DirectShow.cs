@@ -30,16 +30,12 @@ namespace AForge.Video.DirectShow
 
     public class FilterInfoCollection : ReadOnlyCollectionBase
     {
-        public const string FolderVariable = "ATD1_CAMERA_FOLDER";
-
         public FilterInfoCollection(Guid category)
         {
-            var folder = Environment.GetEnvironmentVariable(FolderVariable);
+            var folder = Environment.GetEnvironmentVariable("ATD1_CAMERA_FOLDER");
             if (category == FilterCategory.VideoInputDevice && !string.IsNullOrEmpty(folder) && Directory.Exists(folder))
                 InnerList.Add(new FilterInfo(Path.GetFullPath(folder)));
         }
-
-        public FilterInfo this[int index] => (FilterInfo) InnerList[index];
     }
 
     public class VideoCapabilities
@@ -66,7 +62,7 @@ namespace AForge.Video.DirectShow
 
         public event NewFrameEventHandler NewFrame;
 
-        public string Source { get; set; }
+        public string Source { get; }
 
         public VideoCapabilities VideoResolution { get; set; }
 
@@ -106,12 +102,6 @@ namespace AForge.Video.DirectShow
         public void WaitForStop()
         {
             _thread?.Join();
-        }
-
-        public void Stop()
-        {
-            SignalToStop();
-            WaitForStop();
         }
 
         private void Run()

@@ -15,14 +15,12 @@ internal unsafe class Recognizer
     {
         public string Uuid;
         public int GroupId;
-        public int PersonalId;
         public float[] Feature;
 
         public void WriteTo(Registration* registration)
         {
             Module1.StringAssign(&registration->Uuid, Uuid);
             registration->GroupId = GroupId;
-            registration->PersonalId = PersonalId;
         }
     }
 
@@ -37,13 +35,12 @@ internal unsafe class Recognizer
         foreach (var line in File.ReadAllLines(path))
         {
             var f = line.Split('\t');
-            if (f.Length != 4) continue;
+            if (f.Length != 3) continue;
             _entries.Add(new Entry
             {
                 Uuid = f[0],
                 GroupId = int.Parse(f[1], CultureInfo.InvariantCulture),
-                PersonalId = int.Parse(f[2], CultureInfo.InvariantCulture),
-                Feature = f[3].Split(',').Select(v => float.Parse(v, CultureInfo.InvariantCulture)).ToArray()
+                Feature = f[2].Split(',').Select(v => float.Parse(v, CultureInfo.InvariantCulture)).ToArray()
             });
         }
     }
@@ -58,13 +55,13 @@ internal unsafe class Recognizer
         var folder = Path.GetDirectoryName(Path.GetFullPath(_path));
         if (!string.IsNullOrEmpty(folder)) Directory.CreateDirectory(folder);
         File.WriteAllLines(_path, _entries.Select(e => string.Join("\t", e.Uuid,
-            e.GroupId.ToString(CultureInfo.InvariantCulture), e.PersonalId.ToString(CultureInfo.InvariantCulture),
+            e.GroupId.ToString(CultureInfo.InvariantCulture),
             string.Join(",", e.Feature.Select(v => v.ToString("R", CultureInfo.InvariantCulture))))));
     }
 
     public Entry Register(float[] feature, int personalId)
     {
-        var entry = new Entry { Uuid = Guid.NewGuid().ToString(), GroupId = personalId, PersonalId = personalId, Feature = feature };
+        var entry = new Entry { Uuid = Guid.NewGuid().ToString(), GroupId = personalId, Feature = feature };
         lock (_entries)
         {
             _entries.Add(entry);

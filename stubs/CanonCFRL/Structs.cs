@@ -15,7 +15,7 @@ namespace std
 
 namespace Canon.CFRL
 {
-    public enum ErrorCategory { SUCCESS, IMAGE, PARAMETER, LICENSE, REGISTER, SIMILARITY, DETECT_FACE }
+    public enum ErrorCategory { SUCCESS, IMAGE, PARAMETER, LICENSE, REGISTER }
 
     [StructLayout(LayoutKind.Sequential, Size = 12)]
     public struct DetectParameter
@@ -66,17 +66,12 @@ namespace Canon.CFRL
     public struct FacePoint
     {
         [FieldOffset(0)] public Point Point;
-        [FieldOffset(8)] public int Likelihood;
     }
 
-    /// <summary>Four face points (right eye, left eye, nose, mouth) and the pose in degrees.</summary>
+    /// <summary>Four 16-byte face points (left zero here) and the pose in degrees.</summary>
     [StructLayout(LayoutKind.Explicit, Size = 84)]
     public struct FacePartsDetection
     {
-        [FieldOffset(0)] public FacePoint RightEye;
-        [FieldOffset(16)] public FacePoint LeftEye;
-        [FieldOffset(32)] public FacePoint Nose;
-        [FieldOffset(48)] public FacePoint Mouth;
         [FieldOffset(64)] public float Pitch;
         [FieldOffset(68)] public float Yaw;
         [FieldOffset(72)] public float Roll;
@@ -94,7 +89,6 @@ namespace Canon.CFRL
     {
         [FieldOffset(0)] public std.cp Uuid;
         [FieldOffset(32)] public int GroupId;
-        [FieldOffset(36)] public int PersonalId;
     }
 
     [StructLayout(LayoutKind.Explicit, Size = 48)]
@@ -124,13 +118,11 @@ namespace Canon.CFRL
     public struct TrackingResult
     {
         [FieldOffset(0)] public std.cp TrackId;
-        [FieldOffset(32)] public DetectResult Result;
     }
 
-    [StructLayout(LayoutKind.Explicit, Size = 48)]
+    [StructLayout(LayoutKind.Sequential, Size = 48)]
     public struct FeatureResult
     {
-        [FieldOffset(0)] public int Length;
     }
 
     /// <summary>Pixels row by row without padding, BytesPerPixel bytes each (BGR order for 3).</summary>
@@ -148,8 +140,6 @@ namespace Canon.CFRL
     public struct SimilarityParameter
     {
         public int MaxItemCnt;
-        public int MinScore;
-        public int Reserved;
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 8)]

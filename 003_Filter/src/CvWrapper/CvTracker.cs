@@ -21,7 +21,5 @@ namespace CvWrapper
         [FieldOffset(32)] public int Width;
         [FieldOffset(36)] public int Height;
         [FieldOffset(48)] public fixed float Hist[Bins];
-        [FieldOffset(304)] public double HistDist;
-        [FieldOffset(312)] public double SkinRatio;
     }
 }

@@ -17,7 +17,6 @@ namespace Atd1Agent.Models
         public static User ActiveUser { get; set; }
 
         public string _id;
-        public string account;
         public string name;
         public string authenticity_token;
         public string reentry_key;

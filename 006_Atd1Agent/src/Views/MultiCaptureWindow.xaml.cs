@@ -11,6 +11,8 @@ using WeldaLio;
 
 namespace Atd1Agent.Views
 {
+    using Settings = Atd1Agent.Properties.Settings;
+
     public partial class MultiCaptureWindow
     {
         /// <summary>
@@ -37,8 +39,8 @@ namespace Atd1Agent.Views
                 var sender = s as BackgroundWorker;
                 // The series length and interval come from settings; a zero length takes no photos
                 // and completes at once.
-                var capture_end = DateTime.Now.AddSeconds(Properties.Settings.Default.AutoFaceCaptureSeconds);
-                var capture_span = Properties.Settings.Default.AutoFaceCaptureSpan;
+                var capture_end = DateTime.Now.AddSeconds(Settings.Default.AutoFaceCaptureSeconds);
+                var capture_span = Settings.Default.AutoFaceCaptureSpan;
                 while (DateTime.Now < capture_end)
                 {
                     // The remaining milliseconds travel in the progress slot, not a percentage.
