@@ -82,6 +82,10 @@ namespace Atd1.Tests
             Assert.True(user.task_usable);
             Assert.True(user.SyncTeamGroups(true).success);
             Assert.Equal(new[] { "開発", "営業" }, user.TeamGroups.Select(t => t.name));
+            // A second sync keeps the same team objects, so a box bound to them keeps its selection.
+            var teams = user.TeamGroups;
+            Assert.True(user.SyncTeamGroups(true).success);
+            Assert.True(teams.SequenceEqual(user.TeamGroups));
             Assert.True(user.SyncTaskMasters().success);
             Assert.Equal(new[] { "g1", "g1", "g2" }, user.TaskMasters.Select(t => t.group_id));
 
@@ -135,13 +139,14 @@ namespace Atd1.Tests
                 recorder.Change(status, at);
                 at = at.AddMinutes(1);
             }
+            recorder.Finish(at);
 
             var api = global::Atd1Agent.Models.Certification.Active;
             var movements = WebClientEx.Instance.Get<List<Dictionary<string, object>>>(api.GetApi("movements"), null).data;
-            Assert.Equal(new[] { (int)ObservedStatuses.FINISH, (int)ObservedStatuses.NONE }, movements.Select(m => (int)m["status"]));
-            Assert.Equal(new[] { true, false }, movements.Select(m => (bool)m["finished"]));
+            Assert.Equal(new[] { (int)ObservedStatuses.FINISH, (int)ObservedStatuses.FINISH }, movements.Select(m => (int)m["status"]));
+            Assert.Equal(new[] { true, true }, movements.Select(m => (bool)m["finished"]));
             Assert.Equal(new[] { "2026-12-14T09:01:00.0000000", "2026-12-14T09:07:00.0000000" }, movements.Select(m => (string)m["started_at"]));
-            Assert.Equal("2026-12-14T09:03:00.0000000", movements[0]["finished_at"]);
+            Assert.Equal(new[] { "2026-12-14T09:03:00.0000000", "2026-12-14T09:08:00.0000000" }, movements.Select(m => (string)m["finished_at"]));
 
             var accesses = WebClientEx.Instance.Get<List<Dictionary<string, object>>>(api.GetApi("unauthorized_accesses"), null).data;
             Assert.Equal(new[] { (int)ObservedStatuses.CHECK, (int)ObservedStatuses.HIT }, accesses.Select(a => (int)a["status"]));

@@ -48,6 +48,15 @@ namespace Atd1Agent.Models
             }, at);
         }
 
+        /// <summary>
+        /// サインアウトの前に、続いている記録を終えて送る
+        /// </summary>
+        public void Finish(DateTime at)
+        {
+            End(Movements.Recent, at);
+            End(UnauthorizedAccesses.Recent, at);
+        }
+
         private static void Begin<T>(ObservedTermQueue<T> queue, T recent, T term, DateTime at) where T : ObservedTerm
         {
             End(recent, at);

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using System.Web.Script.Serialization;
 using Atd1Agent.Connections;
 using WeldaLio;
@@ -43,7 +44,14 @@ namespace Atd1Agent.Models
             if (!force && TeamGroups.Count != 0)
                 return new JsonResponse<List<TeamGroup>> { success = true, data = TeamGroups };
             var response = WebClientEx.Instance.Get<List<TeamGroup>>(Certification.Active.GetApi("team_groups"), null);
-            if (response.success && response.data != null) TeamGroups = response.data;
+            // 取得済みのチームは同じオブジェクトのまま残す: 画面のチームの選択が同期で外れない
+            if (response.success && response.data != null) TeamGroups = response.data.Select(team =>
+            {
+                var kept = TeamGroups.FirstOrDefault(old => old._id == team._id);
+                if (kept == null) return team;
+                kept.name = team.name;
+                return kept;
+            }).ToList();
             else Logging.error("チーム取得_失敗 : " + response.message);
             return response;
         }

@@ -101,6 +101,8 @@ namespace Atd1Agent.Views
         /// </summary>
         private void OnStatusChanged(RecognizeStatuses status)
         {
+            // サインアウト後に届いた状態は前のユーザーのものなので記録しない
+            if (User.ActiveUser == null) return;
             _recorder.Change(status, DateTime.Now);
             if (status == RecognizeStatuses.AWAY && User.ActiveUser?.DoTask == true)
             {
@@ -113,6 +115,8 @@ namespace Atd1Agent.Views
         {
             if (new RegistWindow(0) { Owner = this }.ShowDialog() == true)
                 Plugin.GetDevice().SaveRegists();
+            else // 何も登録しなかったときも、登録したときと同じく撮影から認識に戻す
+                Plugin.GetDevice().RegistFace = new KeyValuePair<string, System.Windows.Media.Imaging.BitmapSource>(string.Empty, null);
         }
 
         /// <summary>
@@ -121,7 +125,11 @@ namespace Atd1Agent.Views
         private void ClickMultiCapture(object sender, RoutedEventArgs e)
         {
             var window = new MultiCaptureWindow { Owner = this };
-            if (window.ShowDialog() != true) return;
+            if (window.ShowDialog() != true || window.CaptureImages.Count == 0)
+            {
+                Plugin.GetDevice().RegistFace = new KeyValuePair<string, System.Windows.Media.Imaging.BitmapSource>(string.Empty, null);
+                return;
+            }
             var device = Plugin.GetDevice();
             device.Mode = DetectionMode.REGIST;
             var count = 0;
@@ -189,6 +197,7 @@ namespace Atd1Agent.Views
             TaskWindow.Instance?.saveTaskSetting();
             if (User.ActiveUser?.DoTask == true) User.ActiveUser.DoTask = false;
             StopDevice();
+            _recorder.Finish(DateTime.Now);
             Certification.Active.Delete();
             User.ActiveUser = null;
             TaskHost.Content = null;

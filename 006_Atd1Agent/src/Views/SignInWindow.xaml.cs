@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using Atd1Agent.Settings;
@@ -18,7 +19,7 @@ namespace Atd1Agent.Views
             Tenant.Text = data.tenant;
             Id.Text = data.id;
             Password.Password = data.password;
-            Protocol.Text = data.protocol;
+            Protocol.SelectedItem = Protocol.Items.Cast<ComboBoxItem>().FirstOrDefault(item => (string) item.Content == data.protocol);
             Host.Text = data.host;
             Port.Text = data.port;
             UseAutenticationProxy.IsChecked = data.useAutenticationProxy;
