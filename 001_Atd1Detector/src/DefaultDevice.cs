@@ -74,7 +74,7 @@ namespace Atd1Detector
                 return;
             }
             var sets = Settings.Default;
-            _results = sets.EnableProbModel ? new ProbModelResults() : sets.EnableTracking ? new TrackingDetectResults() : new DefaultDetectResults();
+            _results = sets.EnableProbModel ? new ProbModelResults() : new DefaultDetectResults();
             _tracker?.Dispose();
             _tracker = sets.EnableTracking ? new Atd1Tracker(sets.TrackingResetHistDistance, sets.TrackingResetSkinRatio, true) : null;
             Video = new VideoCaptureDevice(_camera.MonikerString)
@@ -367,8 +367,12 @@ namespace Atd1Detector
                 source = new TransformedBitmap(source, new ScaleTransform(0.5, 0.5));
                 source.Freeze();
             }
-            ImageSource = source;
-            OnPropertyChanged("ImageSource");
+            // 画面には UI スレッドが持つ凍結していない複製を出す (撮影画面はその Dispatcher で複製する)。検出はこのフレームで行う
+            Application.Current?.Dispatcher.BeginInvoke(new Action(() =>
+            {
+                ImageSource = source.Clone();
+                OnPropertyChanged("ImageSource");
+            }));
 
             var taking = Mode == DetectionMode.CAPTURE || Mode == DetectionMode.REGIST;
             var recognize = !taking && _detector.CanRecognize;
@@ -395,7 +399,8 @@ namespace Atd1Detector
             }
             foreach (var face in result.Faces.Where(f => f.Certified))
             {
-                _similarities.EnQueue(face.Similarities.Values.Max());
+                // 類似度1はベータ分布の学習で log(0) になるため、ProbModelResults と同じく 0.999 とする
+                _similarities.EnQueue(Math.Min(face.Similarities.Values.Max(), 0.999));
             }
             if (_results.Status != prev) OnPropertyChanged("RecognizeStatus");
         }
@@ -412,10 +417,14 @@ namespace Atd1Detector
             target.CopyPixels(pixels, w * 3, 0);
             if (_tracker.Track(pixels, w, h, result.TimeStamp))
             {
+                // 追跡している間は、今の結果から作った追跡用の判定に切り替える
+                if (!(_results is TrackingDetectResults)) _results = new TrackingDetectResults(_results);
                 _results.Enqueue(new TrackingDetectResult(result));
                 _results.Enqueue(_tracker.Result);
                 return true;
             }
+            // 見失ったら設定の判定に戻す (追跡の結果は除かれる)
+            if (_results is TrackingDetectResults) _results = Settings.Default.EnableProbModel ? new ProbModelResults(_results) : new DefaultDetectResults(_results);
             var faces = result.Faces.ToList();
             if (faces.Count == 1 && faces[0].Similarities.Values.Any(s => s > Settings.Default.MinTrackingSimilarity))
             {

@@ -1,7 +1,9 @@
 // Stand-in for Canon's CFRL face-recognition SDK (not served): a plain recogniser. Faces are the
 // connected regions that stand out from the background (the median of the image border); a face's
-// feature is its 16x16 grey thumbnail, and two faces score by the correlation of their thumbnails
-// and the closeness of their brightness, 0 to 1000. Registrations live in the dictionary file.
+// feature is the 16x16 grey thumbnail of the inner part of its box (a fifth in from each side).
+// Two faces score 0 to 1000: the correlation of their thumbnails with the means removed (none for
+// a correlation of 0 or less) times the closeness of their brightness. Registrations live in the
+// dictionary file.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -100,7 +102,7 @@ internal unsafe class Recognizer
         }
         var correlation = saa == 0 || sbb == 0 ? (saa == sbb ? 1.0 : 0.0) : sab / Math.Sqrt(saa * sbb);
         var brightness = 1.0 - Math.Abs(ma - mb) / 255.0;
-        return (int) Math.Round(1000 * (correlation + 1) / 2 * brightness);
+        return (int) Math.Round(1000 * Math.Max(correlation, 0) * brightness);
     }
 
     private static double Grey(Image* image, int x, int y)
@@ -111,6 +113,8 @@ internal unsafe class Recognizer
 
     public static float[] Feature(Image* image, Rect rect)
     {
+        // The outline and the background round the face do not count.
+        rect = new Rect { X = rect.X + rect.Width / 5, Y = rect.Y + rect.Height / 5, Width = rect.Width * 3 / 5, Height = rect.Height * 3 / 5 };
         var feature = new float[Side * Side + 1];
         double total = 0;
         for (var j = 0; j < Side; j++)

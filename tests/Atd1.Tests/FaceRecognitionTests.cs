@@ -80,7 +80,7 @@ namespace Atd1.Tests
             var rightMatch = matches.Single(m => m.Face.Equals(right.Face));
             Assert.Equal(uuid, leftMatch.Data.Single().Registration.Uuid);
             Assert.True(leftMatch.Data[0].SimilarityScore > 950);
-            Assert.True(leftMatch.Data[0].SimilarityScore > rightMatch.Data[0].SimilarityScore + 100);
+            Assert.True(rightMatch.Data[0].SimilarityScore < 700);
 
             // A second recogniser on the same dictionary still knows the face.
             var again = new wFaceRecognition();
