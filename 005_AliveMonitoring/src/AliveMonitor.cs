@@ -66,22 +66,28 @@ namespace AliveMonitoring
                             // not-responding wait also runs.
                             tokenSource.Token.ThrowIfCancellationRequested();
                             // A live handle is reused, and a new search by name happens only when
-                            // there is none.
+                            // there is none. The handle of an exited process is released first.
                             if( process == null || process.HasExited){
+                                process?.Close();
                                 process = GetProcess(FileName);
                             }
                             // A null process compares as not false, so it counts as responding.
                             // The target must fail two checks one interval apart before it is
-                            // closed.
+                            // closed. Refresh drops the cached answer so each check asks anew.
+                            process?.Refresh();
                             if (process?.Responding == false)
                             {
                                 Thread.Sleep(itv);
+                                process?.Refresh();
                                 if (process?.Responding == false)
                                 {
                                     WeldaLio.Logging.info(string.Format("応答がないので強制終了 : {0}", FileName));
                                     process.CloseMainWindow();
-                                    // Close only releases this handle. Setting process to null
-                                    // makes the block below start a new instance in the same pass.
+                                    // A process that ignores the close request for one interval is
+                                    // killed. Close then releases this handle. Setting process to
+                                    // null makes the block below start a new instance in the same
+                                    // pass.
+                                    if (!process.WaitForExit((int)itv.TotalMilliseconds)) process.Kill();
                                     process.Close();
                                     process = null;
                                 }
@@ -127,9 +133,9 @@ namespace AliveMonitoring
                         catch (Exception e)
                         {
                             // Other failures, such as Start or HasExited throwing, are logged and
-                            // the loop goes on. It skips the interval sleep when the exception
-                            // came before it.
+                            // the loop goes on after the interval.
                             WeldaLio.Logging.info(e.Message);
+                            Thread.Sleep(itv);
                         }
                     }
                 }, tokenSource.Token

@@ -21,6 +21,9 @@ namespace Atd1.Tests
         public class Host : MarshalByRefObject
         {
             private AliveMonitor monitor;
+            private readonly StringWriter log = new StringWriter();
+            public Host() { Trace.Listeners.Add(new TextWriterTraceListener(log)); }
+            public int Logged(string text) => log.ToString().Split(new[] { text }, StringSplitOptions.None).Length - 1;
             public void Start(string file, string args) { monitor = new AliveMonitor(file, args); monitor.RunAsync(); }
             public void Cancel() => monitor.Cancel();
         }
@@ -56,6 +59,12 @@ namespace Atd1.Tests
                 host.Cancel();
                 Thread.Sleep(200);
                 Assert.Empty(Sleeping().Intersect(started));
+
+                // A program that cannot be started is tried again once an interval, not at once.
+                host.Start("no-such-program", "");
+                Thread.Sleep(1500);
+                host.Cancel();
+                Assert.InRange(host.Logged("プロセス起動開始：no-such-program"), 1, 3);
             }
             finally
             {
