@@ -210,13 +210,14 @@ namespace BetaDistOperator
         /// </returns>
         public static double GetUpperThreshold(double upperRatio, Func<double, double> func)
         {
-            // The density is sampled at 100 points, x = 0, 0.01, ..., 0.99; x = 1 is never
-            // included.
+            // The density is sampled at 100 points, x = 0.005, 0.01, ..., 0.99; x = 1 is never
+            // included. The first point lies half a step in, where a first shape value below 1
+            // still gives a finite density.
             double[] arr = new double[100];
             
             for(int i = 0; i < 100; ++i)
             {
-                arr[i] = func(i / 100.0);                
+                arr[i] = func(Math.Max(i, 0.5) / 100.0);                
             }
 
             var sum = arr.Sum();
@@ -228,7 +229,7 @@ namespace BetaDistOperator
             // = 95 and returns 0.95.
             for (; ret >= 0; --ret)
             {
-                far += func(ret / 100.0);
+                far += func(Math.Max(ret, 0.5) / 100.0);
                 if (far > sum * upperRatio)
                     break;
             }
@@ -273,9 +274,10 @@ namespace BetaDistOperator
             const int cut = 100;
             double[] arr = new double[cut];
 
+            // Sampled on the same points as GetUpperThreshold.
             for(int i = 0; i < 100; ++i)
             {
-                arr[i] = distf((double) i / (double) cut);
+                arr[i] = distf(Math.Max(i, 0.5) / (double) cut);
             }
 
             var sum = arr.Sum();
@@ -284,7 +286,7 @@ namespace BetaDistOperator
             // with point > 0.99 it is 0.
             for (int t = cut - 1; (double) t / (double) cut >= point; --t)
             {
-                far += distf((double) t / (double) cut);
+                far += distf(Math.Max(t, 0.5) / (double) cut);
             }
 
             return far / sum;

@@ -32,6 +32,12 @@ namespace Atd1.Tests
             // The tail from the threshold just holds more than the asked share, one step up less.
             Assert.True(BetaDistOperatorCs.GetFar(threshold, param) > 0.05);
             Assert.True(BetaDistOperatorCs.GetFar(threshold + 0.01, param) <= 0.05);
+
+            // A first shape value below 1 makes the density at zero infinite.
+            var steep = new[] { 0.5, 5.0 };
+            var quantile = Beta.InvCDF(0.5, 5, 0.95);
+            Assert.InRange(BetaDistOperatorCs.GetThresholdByFar(0.05, steep), quantile - 0.02, quantile);
+            Assert.InRange(BetaDistOperatorCs.GetFar(0.2, steep), 1 - Beta.CDF(0.5, 5, 0.2) - 0.02, 1 - Beta.CDF(0.5, 5, 0.2) + 0.02);
         }
 
         [Fact]
