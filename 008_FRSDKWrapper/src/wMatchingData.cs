@@ -65,6 +65,22 @@ namespace FRSDKWrapper
             }
         }
 
+        /// <summary>
+        /// Two matches are equal when their scores and registration IDs are, whichever block holds
+        /// them.
+        /// </summary>
+        public override bool Equals(object obj)
+        {
+            var other = obj as wMatchingData;
+            if (other == null) return false;
+            return this.SimilarityScore == other.SimilarityScore && this.Registration.Uuid == other.Registration.Uuid;
+        }
+
+        public override int GetHashCode()
+        {
+            return this.SimilarityScore;
+        }
+
         protected virtual void Dispose(bool disposing)
         {
             if (disposing)

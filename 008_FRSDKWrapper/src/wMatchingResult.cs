@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 
 namespace FRSDKWrapper
 {
@@ -70,22 +71,24 @@ namespace FRSDKWrapper
             }
         }
 
-        public virtual unsafe bool Equals(object target)
+        /// <summary>
+        /// Two results are equal when their faces and their matches are, whichever block holds
+        /// them. A null target or one of another type is not equal.
+        /// </summary>
+        public override unsafe bool Equals(object target)
         {
-            // A null target throws NullReferenceException, and a target of another type throws
-            // InvalidCastException.
-            var result = (wMatchingResult) target;
+            var result = target as wMatchingResult;
+            if (result == null) return false;
             var wFaceDetection = new wFaceDetection((Canon.CFRL.FaceDetection*) result.nativePointer);
             var wFaceDetection2 = new wFaceDetection((Canon.CFRL.FaceDetection*) this.nativePointer);
-            return (wFaceDetection2.Equals(wFaceDetection) && this.Data.Equals(result.Data));
+            return (wFaceDetection2.Equals(wFaceDetection) && this.Data.SequenceEqual(result.Data));
         }
 
-        public virtual unsafe int GetHashCode()
+        public override unsafe int GetHashCode()
         {
             var wFaceDetection = new wFaceDetection((Canon.CFRL.FaceDetection*) this.nativePointer);
-            // Combines Data and the face wrapper with XOR, the same two parts that Equals
-            // compares.
-            return this.Data.GetHashCode() ^ wFaceDetection.GetHashCode();
+            // Combines the number of matches and the face, both of which Equals compares.
+            return this.Data.Length ^ wFaceDetection.GetHashCode();
         }
 
         protected virtual void Dispose(bool disposing)

@@ -81,6 +81,11 @@ namespace Atd1.Tests
             Assert.Equal(uuid, leftMatch.Data.Single().Registration.Uuid);
             Assert.True(leftMatch.Data[0].SimilarityScore > 950);
             Assert.True(rightMatch.Data[0].SimilarityScore < 700);
+            // The same query again gives equal results, found as keys of a set; the two faces differ.
+            Assert.True(fr.wGetSimilarity(Image(bgr, W, H), faces, new wSimilarityParameter { MaxItemCnt = 1 }, out var repeated).IsSuccess());
+            Assert.Equal(matches, repeated);
+            Assert.Contains(repeated[0], new System.Collections.Generic.HashSet<wMatchingResult>(matches));
+            Assert.NotEqual(leftMatch, rightMatch);
 
             // A second recogniser on the same dictionary still knows the face.
             var again = new wFaceRecognition();
