@@ -53,8 +53,18 @@ namespace Filter
             }
         }
 
-        protected virtual void Dispose(bool disposing)
+        ~ClaheFilter()
         {
+            this.Dispose(false);
+        }
+
+        /// <summary>
+        /// Frees the block; w is nulled so Dispose followed by the finalizer frees it once.
+        /// </summary>
+        protected virtual unsafe void Dispose(bool disposing)
+        {
+            Module1.delete(this.w, unchecked ((ulong)(0x10)));
+            this.w = null;
         }
 
         public void Dispose()
