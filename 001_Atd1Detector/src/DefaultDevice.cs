@@ -141,7 +141,6 @@ namespace Atd1Detector
         public bool InitRegists()
         {
             if (!_detector.RemoveDictionary()) return false;
-            _detector = new FaceDetector(DictionaryPath);
             OnPropertyChanged("FeatureIds");
             return true;
         }

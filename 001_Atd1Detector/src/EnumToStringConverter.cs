@@ -7,8 +7,8 @@ namespace Atd1Detector
 	{
 		public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
 		{
-			// Convert returns the converter parameter and ignores the bound value.
-			return parameter;
+			// Convert returns the bound enum value's name.
+			return value?.ToString();
 		}
 
 		public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)

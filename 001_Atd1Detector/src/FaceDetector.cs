@@ -61,8 +61,8 @@ namespace Atd1Detector
             get
             {
                 wRegistration[] regs;
-                // On failure the dictionary file is deleted and the library re-initialized; if
-                // regs is null, the Select below throws.
+                // On failure the library is re-initialized on the same dictionary file; the
+                // failed call leaves regs empty.
                 wERROR_CODE err = _frInstance.wGetAllRegistrations(out regs);
                 if (!err.IsSuccess())
                 {
@@ -104,13 +104,13 @@ namespace Atd1Detector
         }
 
         /// <summary>
-        /// Rebuilds the library instance with the same parameters after first deleting the
-        /// dictionary file, so all enrolled faces are lost.
+        /// Rebuilds the library instance with the same parameters on the same dictionary file, so
+        /// the enrolled faces are kept.
         /// </summary>
         private void ReConstructor()
         {
             OnRecognized -= OnDoDefault;
-            this.RemoveDictionary();
+            this.Dispose();
             _frInstance = new wFaceRecognition();
             _frInstance.wInitialize(_initParameter);
             OnRecognized += OnDoDefault;
@@ -154,8 +154,8 @@ namespace Atd1Detector
 
         public bool RemoveDictionary()
         {
-            // The library instance is terminated before the file is deleted; _frInstance stays
-            // null until ReConstructor runs.
+            // The library instance is terminated before the file is deleted and initialized
+            // again afterwards, on an empty dictionary once the file is gone.
             this.Dispose();
             if (!Monitor.TryEnter(_locked, Timeout.Infinite)) return false;
             try
@@ -175,6 +175,8 @@ namespace Atd1Detector
             }
             finally
             {
+                _frInstance = new wFaceRecognition();
+                _frInstance.wInitialize(_initParameter);
                 Monitor.Exit(_locked);
             }
             return true;
@@ -252,7 +254,7 @@ namespace Atd1Detector
                 double widthRate = Settings.Default.MinFaceWidthRate;
                 // Drops faces narrower than MinFaceWidthRate times the image width, e.g. a rate of
                 // 0.1 on a 640-wide image keeps only faces wider than 64.
-                faceResult = faceResult.Where(f => f.Width > detection.Width * widthRate).ToList();
+                faceResult = faceResult.Where(f => f.Width > detection.PixelWidth * widthRate).ToList();
                 if (faceResult.Count() > 1)
                 {
                     // Sorting by width puts the largest face first in the result; the suppression
@@ -324,16 +326,28 @@ namespace Atd1Detector
 
         public BitmapSource GetFaceImage(BitmapSource source, DefaultDetectFace face)
         {
-            var sourceImage = BitmapSourceToFRSDKImage(source);
-
-            // This call takes no lock, unlike detection and enrolment.
-            var err = _frInstance.wTrimImage(sourceImage, face._detection.Face, out wImage trimImage);
-            if (!err.IsSuccess())
+            // Takes the same lock as detection and enrolment.
+            if (!Monitor.TryEnter(_locked, Timeout.Infinite)) return null;
+            try
             {
-                Logging.error("顔画像抽出_失敗：" + err.category.ToString() + ", " + err.Code.ToString());
-                return null;
+                using (var sourceImage = BitmapSourceToFRSDKImage(source))
+                {
+                    var err = _frInstance.wTrimImage(sourceImage, face._detection.Face, out wImage trimImage);
+                    using (trimImage)
+                    {
+                        if (!err.IsSuccess())
+                        {
+                            Logging.error("顔画像抽出_失敗：" + err.category.ToString() + ", " + err.Code.ToString());
+                            return null;
+                        }
+                        return FRSDKImageToBitmapSource(trimImage);
+                    }
+                }
             }
-            return FRSDKImageToBitmapSource(trimImage);
+            finally
+            {
+                Monitor.Exit(_locked);
+            }
         }
 
         public bool RegistFace(BitmapSource source, int personalId, out string featureId)
@@ -459,10 +473,9 @@ namespace Atd1Detector
         private static BitmapSource ToClaheImage(BitmapSource source)
         {
             var target = new WriteableBitmap(source);
-            // Width and Height are in DIPs; these match pixel counts only at 96 DPI, so the buffer
-            // size assumes that.
-            int w = (int)target.Width;
-            int h = (int)target.Height;
+            // Pixel counts, whatever the DPI.
+            int w = target.PixelWidth;
+            int h = target.PixelHeight;
             byte[] b = new byte[w * h * 3];
             target.CopyPixels(b, w * 3, 0);
             _clahe.Apply(b, w, h);
@@ -481,10 +494,9 @@ namespace Atd1Detector
 
         public DetectEventArgs(BitmapSource targetImage)
         {
-            // Width and Height in DIPs are used as pixel counts, so the copy assumes a 96 DPI
-            // Bgr24 image.
-            width = (int)targetImage.Width;
-            height = (int)targetImage.Height;
+            // Pixel counts, whatever the DPI; the copy assumes a Bgr24 image.
+            width = targetImage.PixelWidth;
+            height = targetImage.PixelHeight;
             pixels = new byte[width * height * 3];
             targetImage.CopyPixels(pixels, width * 3, 0);
         }

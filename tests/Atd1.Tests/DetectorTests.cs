@@ -4,6 +4,7 @@ using System.Linq;
 using Atd1Detector;
 using Atd1Detector.Results;
 using BetaDistOperator;
+using FRSDKWrapper;
 using Xunit;
 using Settings = Atd1Detector.Properties.Settings;
 
@@ -44,6 +45,31 @@ namespace Atd1.Tests
             Assert.Equal(0.71, sets.PostProbThreshold);
             Assert.Equal("Low", sets.FPS);
             sets.Reload();
+        }
+
+        [Fact]
+        public void TheDictionaryOutlivesALibraryFailureAndItsRemovalLeavesAWorkingLibrary()
+        {
+            var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".dic");
+            var fr = new wFaceRecognition();
+            Assert.True(fr.wInitialize(FaceRecognitionTests.Parameter(path, 40)).IsSuccess());
+            Assert.True(fr.wRegisterFaceData(FaceRecognitionTests.Image(FaceRecognitionTests.Crop(FaceRecognitionTests.TwoFaces(), 20, 20, 120, 160), 120, 160),
+                FaceRecognitionTests.Parameter(path, 40).Parameter.DetectParameter, 0, out _).IsSuccess());
+            fr.wTerminate();
+
+            var detector = new FaceDetector(path);
+            Assert.Equal(1, detector.RegistFaceCount);
+            // The library fails once; the registered face is read again from the same file.
+            var library = (wFaceRecognition)typeof(FaceDetector).GetProperty("_frInstance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(detector);
+            library.wTerminate();
+            Assert.Empty(detector.RegistFaceIds);
+            Assert.Equal(1, detector.RegistFaceCount);
+
+            // Removing the dictionary leaves a library that works on an empty one.
+            Assert.True(detector.RemoveDictionary());
+            Assert.False(File.Exists(path));
+            Assert.Equal(0, detector.RegistFaceCount);
+            detector.Dispose();
         }
 
         [Fact]

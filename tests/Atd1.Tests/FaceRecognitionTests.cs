@@ -8,10 +8,10 @@ namespace Atd1.Tests
 {
     public class FaceRecognitionTests
     {
-        private const int W = 320, H = 200;
+        internal const int W = 320, H = 200;
 
         /// <summary>Dark background, a bright face with dark eyes at the left and a grey face with a dark mouth at the right.</summary>
-        private static byte[] TwoFaces()
+        internal static byte[] TwoFaces()
         {
             var bgr = new byte[W * H * 3];
             for (var y = 0; y < H; y++)
@@ -30,17 +30,17 @@ namespace Atd1.Tests
         private static bool InEllipse(int x, int y, int cx, int cy, int rx, int ry) =>
             (x - cx) * (x - cx) / (double)(rx * rx) + (y - cy) * (y - cy) / (double)(ry * ry) <= 1;
 
-        private static wImage Image(byte[] bgr, int w, int h) =>
+        internal static wImage Image(byte[] bgr, int w, int h) =>
             new wImage { Width = w, Height = h, ImageData = bgr, BytesPerPixel = 3 };
 
-        private static byte[] Crop(byte[] bgr, int x0, int y0, int w, int h)
+        internal static byte[] Crop(byte[] bgr, int x0, int y0, int w, int h)
         {
             var crop = new byte[w * h * 3];
             for (var y = 0; y < h; y++) Array.Copy(bgr, ((y0 + y) * W + x0) * 3, crop, y * w * 3, w * 3);
             return crop;
         }
 
-        private static wParameter Parameter(string path, int minFaceWidth) => new wParameter
+        internal static wParameter Parameter(string path, int minFaceWidth) => new wParameter
         {
             Path = path,
             Parameter = new wFaceDetectParameter

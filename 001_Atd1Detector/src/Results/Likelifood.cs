@@ -33,12 +33,13 @@ namespace Atd1Detector.Results
         /// </summary>
         public void TestLikelifood()
         {
-            StreamWriter sw = new StreamWriter("test.txt", false, Encoding.GetEncoding("Shift_JIS"));
+            using (StreamWriter sw = new StreamWriter("test.txt", false, Encoding.GetEncoding("Shift_JIS")))
+            {
+                for (double i = 0; i < 1; i += 0.01) sw.WriteLine(string.Format("{0}\t{1}", i, _likelifood(i)));
 
-            for (double i = 0; i < 1; i += 0.01) sw.WriteLine(string.Format("{0}\t{1}", i, _likelifood(i)));
-
-            sw.Flush();
-            sw.Close();
+                sw.Flush();
+                sw.Close();
+            }
         }
     }
 }

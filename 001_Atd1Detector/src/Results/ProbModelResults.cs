@@ -72,10 +72,10 @@ namespace Atd1Detector.Results
             {
                 "Peep", new Dictionary<string, double>()
                 {
-                    {"Presence", 0.2916666666666667},
-                    {"Spoof", 0.25},
-                    {"Leave", 0.25},
-                    {"Peep", 0.4166666666666667}
+                    {"Presence", 0.2413793103448276},
+                    {"Spoof", 0.20689655172413793},
+                    {"Leave", 0.20689655172413793},
+                    {"Peep", 0.3448275862068966}
                 }
             },
             {
@@ -304,6 +304,8 @@ namespace Atd1Detector.Results
                 if (prevIndex == -1 || _postProb[prevIndex] < 1.0 - Properties.Settings.Default.PostProbThreshold)
                 {
                     //状態遷移をした時には確率を記録しておく
+                    //確率を代表値とする
+                    PostProbNow = _postProb[nextState];
                     switch (nextState)
                     {
                         case 0:
@@ -313,8 +315,6 @@ namespace Atd1Detector.Results
                         case 2:
                             return Leave;
                     }
-                    //確率を代表値とする
-                    PostProbNow = _postProb[nextState];
                 }
                 return prev;
             }
