@@ -58,7 +58,10 @@ namespace Atd1.Tests
             Assert.EndsWith("#agent", home.ToString());
             Assert.NotEqual(signIn.data.reentry_key, home.Query.Split('=')[1]);
 
+            Assert.NotEmpty(WebClientEx.Cookies.GetCookies(certification.Authority));
             Assert.True(certification.Delete().success);
+            // The session cookie is expired, not kept for the session.
+            Assert.Empty(WebClientEx.Cookies.GetCookies(certification.Authority));
             var after = certification.Get();
             Assert.False(after.success);
             Assert.Equal(HttpStatusCode.Unauthorized, after.StatusCode);

@@ -229,7 +229,7 @@ namespace Atd1Agent.Models
                 var cookies = WebClientEx.Cookies.GetCookies(Authority);
                 foreach (var cookie in cookies)
                 {
-                    ((System.Net.Cookie)(cookie)).Expires = DateTime.MinValue;
+                    ((System.Net.Cookie)(cookie)).Expired = true;
                 }
 
                 return response;

@@ -86,6 +86,9 @@ namespace Atd1Agent.Settings
                             // this order.
                             int length = br.ReadInt32();
                             Byte[] key = br.ReadBytes(length);
+                            // The key is protected for the current Windows user (DPAPI). A key
+                            // of a 3DES length was written in the clear, before that.
+                            if (!tdes.ValidKeySize(key.Length * 8)) key = ProtectedData.Unprotect(key, null, DataProtectionScope.CurrentUser);
 
                             length = br.ReadInt32();
                             Byte[] iv = br.ReadBytes(length);
@@ -93,8 +96,8 @@ namespace Atd1Agent.Settings
                             length = br.ReadInt32();
                             using (MemoryStream ms = new MemoryStream(br.ReadBytes(length)))
                             {
-                                // The key and IV come from the file itself, so the file alone is
-                                // enough to decrypt it.
+                                // The IV comes from the file itself; the key only opens for the
+                                // user who saved it.
                                 using (CryptoStream cs = new CryptoStream(ms, tdes.CreateDecryptor(key, iv), CryptoStreamMode.Read))
                                 {
                                     using (StreamReader sr = new StreamReader(cs))
@@ -129,10 +132,13 @@ namespace Atd1Agent.Settings
                 // The tenant is copied into the application settings but not persisted here.
                 Atd1Agent.Properties.Settings.Default.TenantName = data.tenant;
 
-                // A new random key and IV are generated on every save.
+                // A new random key and IV are generated on every save. The key is written
+                // protected for the current Windows user (DPAPI), so the file alone does not
+                // decrypt the passwords.
                 TripleDESCryptoServiceProvider tdes = new TripleDESCryptoServiceProvider();
                 byte[] key = tdes.Key;
                 byte[] iv = tdes.IV;
+                byte[] protectedKey = ProtectedData.Protect(key, null, DataProtectionScope.CurrentUser);
 
                 using (FileStream fs = File.OpenWrite(Path))
                 {
@@ -142,8 +148,8 @@ namespace Atd1Agent.Settings
                         {
                             // The header goes in first. The ciphertext length is written later
                             // because it is known only after the CryptoStream closes.
-                            bw.Write(key.Length);
-                            bw.Write(key, 0, key.Length);
+                            bw.Write(protectedKey.Length);
+                            bw.Write(protectedKey, 0, protectedKey.Length);
                             bw.Write(iv.Length);
                             bw.Write(iv, 0, iv.Length);
 
@@ -168,7 +174,10 @@ namespace Atd1Agent.Settings
                     }
                 }
             }
-            catch { }
+            catch (Exception e)
+            {
+                Logging.error(e.Message);
+            }
         }
 
         /// <summary>

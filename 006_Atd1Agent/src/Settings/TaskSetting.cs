@@ -160,7 +160,10 @@ namespace Atd1Agent.Settings
                     }
                 }
             }
-            catch { }
+            catch (Exception e)
+            {
+                Logging.error(e.Message);
+            }
         }
 
         /// <summary>

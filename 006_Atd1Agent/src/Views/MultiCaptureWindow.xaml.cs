@@ -56,8 +56,12 @@ namespace Atd1Agent.Views
                         CaptureImages.Enqueue(face_image);
                     }));
                     Thread.Sleep(capture_span);
-                    // Cancellation only marks the result; the loop still runs until the end time.
-                    if (sender != null && sender.CancellationPending) e.Cancel = true;
+                    // Cancellation marks the result and ends the series.
+                    if (sender != null && sender.CancellationPending)
+                    {
+                        e.Cancel = true;
+                        break;
+                    }
                 }
                 // Frames queued by BeginInvoke may still be pending when the result is set.
                 e.Result = CaptureImages;
