@@ -215,8 +215,6 @@ namespace Atd1Agent.Connections
                             response = Encoding.UTF8.GetString(bytes);
                         }
                     }
-                    // Releases the connection that the error response holds.
-                    we.Response?.Close();
                 }
                 finally
                 {
@@ -236,8 +234,6 @@ namespace Atd1Agent.Connections
             }
             catch (Exception e)
             {
-                // A failure outside the transport, such as a body that isn't JSON, is not a success.
-                if (status == WebExceptionStatus.Success) status = WebExceptionStatus.UnknownError;
                 result.message = "通信失敗";
                 result.cause = e.Message;
                 Logging.error(string.Format(@"{0} {1} => {2} : {3}", method, url, result.message, result.cause));
