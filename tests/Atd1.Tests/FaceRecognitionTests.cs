@@ -8,7 +8,7 @@ namespace Atd1.Tests
 {
     public class FaceRecognitionTests
     {
-        internal const int W = 320, H = 200;
+        private const int W = 320, H = 200;
 
         /// <summary>Dark background, a bright face with dark eyes at the left and a grey face with a dark mouth at the right.</summary>
         internal static byte[] TwoFaces()
