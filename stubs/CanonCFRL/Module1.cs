@@ -1,5 +1,5 @@
 // Stand-in for Canon's CFRL face-recognition SDK (not served): the native functions that
-// 008_FRSDKWrapper calls. Memory comes from the process heap, zero-filled.
+// FRSDKWrapper calls. Memory comes from the process heap, zero-filled.
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;

@@ -1,5 +1,5 @@
 // Stand-in for Canon's CFRL face-recognition SDK (not served): the unmanaged structs that
-// 008_FRSDKWrapper reads, with the sizes and first fields that the wrapper fixes.
+// FRSDKWrapper reads, with the sizes and first fields that the wrapper fixes.
 using System.Runtime.InteropServices;
 
 namespace std
