@@ -41,7 +41,7 @@ namespace FRSDKWrapper
                     // Native cleanup runs before the delete. Nulling the pointer makes repeated
                     // Dispose or finalization a no-op.
                     var ptr = p;
-                    Module1.btj(ptr);
+                    Module1.DetectParameterDestruct(ptr);
                     Module1.delete(ptr, 12ul);
                     this.nativePointer = null;
                 }

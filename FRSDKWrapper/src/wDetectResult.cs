@@ -21,7 +21,7 @@ namespace FRSDKWrapper
                 // On a null allocation no init call is made, and the wrapper keeps a null pointer.
                 if (detectResult != null)
                 {
-                    detectResult = Module1.bsw(detectResult);
+                    detectResult = Module1.DetectResultConstruct(detectResult);
                     result = true;
                 }
                 else
@@ -41,7 +41,7 @@ namespace FRSDKWrapper
             this.nativePointer = detectResult;
             // The new block is stored before this call, so an exception here still leaves it for
             // the finalizer to free.
-            Module1.auj(detectResult, p);
+            Module1.DetectResultAssign(detectResult, p);
         }
 
         ~wDetectResult()

@@ -96,7 +96,7 @@ namespace FRSDKWrapper
 
         public unsafe bool IsSuccess()
         {
-            return Module1.btr(this.nativePointer);
+            return Module1.ErrorCodeIsSuccess(this.nativePointer);
         }
 
         /// <summary>

@@ -41,7 +41,7 @@ namespace FRSDKWrapper
                     // Native cleanup runs before the delete. Nulling the pointer keeps a second
                     // Dispose from freeing twice.
                     var ptr = p;
-                    Module1.btf(ptr);
+                    Module1.FaceDetectParameterDestruct(ptr);
                     Module1.delete(ptr, 16ul);
                     this.nativePointer = null;
                 }

@@ -35,7 +35,7 @@ namespace FRSDKWrapper
                     // Native cleanup runs before the delete. Nulling the pointer keeps a second
                     // Dispose from freeing twice.
                     var ptr = p;
-                    Module1.btb(ptr);
+                    Module1.FaceDetectionDestruct(ptr);
                     Module1.delete(ptr, 20ul);
                     this.nativePointer = null;
                 }

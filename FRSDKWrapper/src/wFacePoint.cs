@@ -26,7 +26,7 @@ namespace FRSDKWrapper
                     // Native cleanup runs before the delete. Nulling the pointer keeps a second
                     // Dispose from freeing twice.
                     var ptr = p;
-                    Module1.bsz(ptr);
+                    Module1.FacePointDestruct(ptr);
                     Module1.delete(ptr, 16ul);
                     this.nativePointer = null;
                 }

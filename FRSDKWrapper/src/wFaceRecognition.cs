@@ -99,7 +99,7 @@ namespace FRSDKWrapper
             var input = (Canon.CFRL.DetectResult*) Module1.@new((ulong) (faces.Length * 104));
             for (var i = 0; i < faces.Length; i++)
             {
-                Module1.auj(input + i, faces[i].nativePointer);
+                Module1.DetectResultAssign(input + i, faces[i].nativePointer);
             }
             Canon.CFRL.MatchingResult* array;
             Module1.FaceRecognitionGetSimilarity(this.nativePointer, err, image == null ? null : image.nativePointer, input, faces.Length, parameter.nativePointer, &array);

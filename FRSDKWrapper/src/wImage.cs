@@ -31,7 +31,7 @@ namespace FRSDKWrapper
                     // Native cleanup runs before the delete. Nulling the pointer keeps a second
                     // Dispose from freeing twice.
                     var ptr = p;
-                    Module1.btl(ptr);
+                    Module1.ImageDestruct(ptr);
                     Module1.delete(ptr, 40ul);
                     this.nativePointer = null;
                 }
@@ -93,7 +93,7 @@ namespace FRSDKWrapper
             }
             set
             {
-                Module1.btl(this.nativePointer);
+                Module1.ImageDestruct(this.nativePointer);
                 var data = (byte*) Module1.@new((ulong) value.Length);
                 System.Runtime.InteropServices.Marshal.Copy(value, 0, (IntPtr) data, value.Length);
                 *(byte**) ((byte*) this.nativePointer + 16) = data;

@@ -35,7 +35,7 @@ namespace FRSDKWrapper
                     // Native cleanup runs before the delete. Nulling the pointer keeps a second
                     // Dispose from freeing twice.
                     var ptr = p;
-                    Module1.bsn(ptr);
+                    Module1.MatchingDataDestruct(ptr);
                     Module1.delete(ptr, 48ul);
                     this.nativePointer = null;
                 }

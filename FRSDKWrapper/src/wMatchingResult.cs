@@ -36,7 +36,7 @@ namespace FRSDKWrapper
                     // Native cleanup runs before the delete. Nulling the pointer keeps a second
                     // Dispose from freeing twice.
                     var ptr = p;
-                    Module1.bsl(ptr);
+                    Module1.MatchingResultDestruct(ptr);
                     Module1.delete(ptr, 48ul);
                     this.nativePointer = null;
                 }

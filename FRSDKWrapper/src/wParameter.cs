@@ -32,7 +32,7 @@ namespace FRSDKWrapper
                     // Native cleanup runs before the delete. Nulling the pointer keeps a second
                     // Dispose from freeing twice.
                     var ptr = p;
-                    Module1.btd(ptr);
+                    Module1.ParameterDestruct(ptr);
                     Module1.delete(ptr, 48ul);
                     this.nativePointer = null;
                 }
@@ -44,7 +44,7 @@ namespace FRSDKWrapper
             get
             {
                 // Each get converts the native string at the start of the block.
-                return Module1.att((std.cp*) this.nativePointer);
+                return Module1.StringRead((std.cp*) this.nativePointer);
             }
             set
             {

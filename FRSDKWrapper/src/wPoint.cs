@@ -35,7 +35,7 @@ namespace FRSDKWrapper
                     // Native cleanup runs before the delete. Nulling the pointer makes repeated
                     // Dispose or finalization a no-op.
                     var ptr = p;
-                    Module1.btp(ptr);
+                    Module1.PointDestruct(ptr);
                     Module1.delete(ptr, 8ul);
                     this.nativePointer = null;
                 }

@@ -35,7 +35,7 @@ namespace FRSDKWrapper
                     // Native cleanup runs before the delete. Nulling the pointer makes repeated
                     // Dispose or finalization a no-op.
                     var ptr = p;
-                    Module1.btn(ptr);
+                    Module1.RectDestruct(ptr);
                     Module1.delete(ptr, 16ul);
                     this.nativePointer = null;
                 }

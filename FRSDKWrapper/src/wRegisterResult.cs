@@ -33,7 +33,7 @@ namespace FRSDKWrapper
                 if (p != null)
                 {
                     var ptr = p;
-                    Module1.bsq(ptr);
+                    Module1.RegisterResultDestruct(ptr);
                     Module1.delete(ptr, 144ul);
                     this.nativePointer = null;
                 }
@@ -53,7 +53,7 @@ namespace FRSDKWrapper
             {
                 // Writes through the start of this block using value's pointer. A null value
                 // throws NullReferenceException.
-                Module1.auj((Canon.CFRL.DetectResult*) this.nativePointer, value.nativePointer);
+                Module1.DetectResultAssign((Canon.CFRL.DetectResult*) this.nativePointer, value.nativePointer);
             }
         }
 

@@ -35,7 +35,7 @@ namespace FRSDKWrapper
                     // Native cleanup runs before the delete. Nulling the pointer keeps a second
                     // Dispose from freeing twice.
                     var ptr = p;
-                    Module1.bsx(ptr);
+                    Module1.RegistrationDestruct(ptr);
                     Module1.delete(ptr, 40ul);
                     this.nativePointer = null;
                 }
@@ -48,7 +48,7 @@ namespace FRSDKWrapper
             {
                 // Uuid is read-only, and each get converts the native string at the start of the
                 // block.
-                return Module1.att((std.cp*) this.nativePointer);
+                return Module1.StringRead((std.cp*) this.nativePointer);
             }
         }
 

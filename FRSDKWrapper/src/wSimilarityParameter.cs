@@ -32,7 +32,7 @@ namespace FRSDKWrapper
                     // Native cleanup runs before the delete. Nulling the pointer makes repeated
                     // Dispose or finalization a no-op.
                     var ptr = p;
-                    Module1.bth(ptr);
+                    Module1.SimilarityParameterDestruct(ptr);
                     Module1.delete(ptr, 12ul);
                     this.nativePointer = null;
                 }

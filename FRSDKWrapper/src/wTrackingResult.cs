@@ -26,7 +26,7 @@ namespace FRSDKWrapper
                     // Native cleanup runs before the delete. Nulling the pointer keeps a second
                     // Dispose from freeing twice.
                     var ptr = p;
-                    Module1.bss(ptr);
+                    Module1.TrackingResultDestruct(ptr);
                     Module1.delete(ptr, 136ul);
                     this.nativePointer = null;
                 }
@@ -39,7 +39,7 @@ namespace FRSDKWrapper
             {
                 // TrackId is read-only, and each get converts the native string at the start of
                 // the block.
-                return Module1.att((std.cp*) this.nativePointer);
+                return Module1.StringRead((std.cp*) this.nativePointer);
             }
         }
 

@@ -23,7 +23,7 @@ internal static unsafe class Module1
     #region CLAHE
 
     /// <summary>クリップ上限 2.0、8x8 タイル</summary>
-    internal static ClaheWrapper* abh(ClaheWrapper* p)
+    internal static ClaheWrapper* ClaheWrapperConstruct(ClaheWrapper* p)
     {
         p->ClipLimit = 2.0;
         p->TilesX = 8;
@@ -92,7 +92,7 @@ internal static unsafe class Module1
 
     #region 顔追跡
 
-    internal static CvTracker* abc(CvTracker* p, double maxHistDist, double minSkinRatio)
+    internal static CvTracker* CvTrackerConstruct(CvTracker* p, double maxHistDist, double minSkinRatio)
     {
         p->Tracking = 0;
         p->MaxHistDist = maxHistDist;
@@ -100,7 +100,7 @@ internal static unsafe class Module1
         return p;
     }
 
-    internal static void abb(CvTracker* p)
+    internal static void CvTrackerDestruct(CvTracker* p)
     {
         p->Tracking = 0;
     }

@@ -22,7 +22,7 @@ public static unsafe class Module1
 
     // ---- native string ----
 
-    public static string att(std.cp* s)
+    public static string StringRead(std.cp* s)
     {
         if (s == null || s->Data == null) return string.Empty;
         return Encoding.UTF8.GetString(s->Data, (int) s->Size);
@@ -46,45 +46,45 @@ public static unsafe class Module1
 
     // ---- constructors, copies and destructors of the structs ----
 
-    public static DetectResult* bsw(DetectResult* p)
+    public static DetectResult* DetectResultConstruct(DetectResult* p)
     {
         *p = default(DetectResult);
         return p;
     }
 
-    public static DetectResult* auj(DetectResult* dst, DetectResult* src)
+    public static DetectResult* DetectResultAssign(DetectResult* dst, DetectResult* src)
     {
         *dst = *src;
         return dst;
     }
 
-    public static bool btr(ERROR_CODE* p) => p->Category == (int) ErrorCategory.SUCCESS;
+    public static bool ErrorCodeIsSuccess(ERROR_CODE* p) => p->Category == (int) ErrorCategory.SUCCESS;
 
-    public static void btd(Parameter* p) => StringFree(&p->Path);
-    public static void btl(Image* p)
+    public static void ParameterDestruct(Parameter* p) => StringFree(&p->Path);
+    public static void ImageDestruct(Image* p)
     {
         if (p->Data != null) delete(p->Data, p->Length);
         p->Data = null;
         p->Length = 0;
     }
-    public static void bsx(Registration* p) => StringFree(&p->Uuid);
-    public static void bsn(MatchingData* p) => bsx(&p->Registration);
-    public static void bsl(MatchingResult* p)
+    public static void RegistrationDestruct(Registration* p) => StringFree(&p->Uuid);
+    public static void MatchingDataDestruct(MatchingData* p) => RegistrationDestruct(&p->Registration);
+    public static void MatchingResultDestruct(MatchingResult* p)
     {
-        for (var d = p->Begin; d < p->End; d++) bsn(d);
+        for (var d = p->Begin; d < p->End; d++) MatchingDataDestruct(d);
         delete(p->Begin, 0);
         p->Begin = p->End = null;
     }
-    public static void bsq(RegisterResult* p) => bsx(&p->Registration);
-    public static void bss(TrackingResult* p) => StringFree(&p->TrackId);
-    public static void btb(FaceDetection* p) { }
-    public static void btn(Rect* p) { }
-    public static void btp(Point* p) { }
-    public static void btf(FaceDetectParameter* p) { }
-    public static void btj(DetectParameter* p) { }
-    public static void bth(SimilarityParameter* p) { }
-    public static void bsz(FacePoint* p) { }
-    public static void bso(FeatureResult* p) { }
+    public static void RegisterResultDestruct(RegisterResult* p) => RegistrationDestruct(&p->Registration);
+    public static void TrackingResultDestruct(TrackingResult* p) => StringFree(&p->TrackId);
+    public static void FaceDetectionDestruct(FaceDetection* p) { }
+    public static void RectDestruct(Rect* p) { }
+    public static void PointDestruct(Point* p) { }
+    public static void FaceDetectParameterDestruct(FaceDetectParameter* p) { }
+    public static void DetectParameterDestruct(DetectParameter* p) { }
+    public static void SimilarityParameterDestruct(SimilarityParameter* p) { }
+    public static void FacePointDestruct(FacePoint* p) { }
+    public static void FeatureResultDestruct(FeatureResult* p) { }
 
     // ---- the recogniser ----
 
@@ -107,7 +107,7 @@ public static unsafe class Module1
 
     public static void FaceRecognitionInitialize(FaceRecognition* self, ERROR_CODE* err, Parameter* parameter)
     {
-        var path = att(&parameter->Path);
+        var path = StringRead(&parameter->Path);
         if (string.IsNullOrEmpty(path))
         {
             Set(err, ErrorCategory.PARAMETER, 1);
@@ -192,7 +192,7 @@ public static unsafe class Module1
             return;
         }
         int bpp = image->BytesPerPixel, w = x1 - x0, h = y1 - y0;
-        btl(trimmed);
+        ImageDestruct(trimmed);
         trimmed->Width = w;
         trimmed->Height = h;
         trimmed->BytesPerPixel = bpp;

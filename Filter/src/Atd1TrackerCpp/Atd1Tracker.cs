@@ -50,7 +50,7 @@ namespace Atd1TrackerCpp
                 {
                     // This path passes the fixed thresholds 0.5 and 0.1 and leaves the fixed-time
                     // reset off.
-                    obj = Module1.abc(ptr, 0.5, 0.1);
+                    obj = Module1.CvTrackerConstruct(ptr, 0.5, 0.1);
                 }
                 flag = true;
             }
@@ -88,7 +88,7 @@ namespace Atd1TrackerCpp
                 }
                 else
                 {
-                    obj = Module1.abc(ptr, _minHistDist, 1.0 - _maxNotSkinRatio);
+                    obj = Module1.CvTrackerConstruct(ptr, _minHistDist, 1.0 - _maxNotSkinRatio);
                 }
                 flag = true;
             }
@@ -115,7 +115,7 @@ namespace Atd1TrackerCpp
             if (ptr != null)
             {
                 CvTracker* value = ptr;
-                Module1.abb(value);
+                Module1.CvTrackerDestruct(value);
                 Module1.delete((void*)value, 352uL);
                 this.obj = null;
             }

@@ -28,7 +28,7 @@ namespace Filter
                 }
                 else
                 {
-                    value = Module1.abh(ptr);
+                    value = Module1.ClaheWrapperConstruct(ptr);
                 }
                 flag = true;
             }
