@@ -40,9 +40,8 @@ namespace FRSDKWrapper
                 {
                     // Native cleanup runs before the delete. Nulling the pointer makes repeated
                     // Dispose or finalization a no-op.
-                    var ptr = p;
-                    Module1.DetectParameterDestruct(ptr);
-                    Module1.delete(ptr, 12ul);
+                    Module1.DetectParameterDestruct(p);
+                    Module1.delete(p, 12ul);
                     this.nativePointer = null;
                 }
             }

@@ -67,8 +67,7 @@ namespace FRSDKWrapper
             get
             {
                 // The face detection is taken from the start of the detect result block.
-                var wFaceDetection = new wFaceDetection((Canon.CFRL.FaceDetection*) this.nativePointer);
-                return wFaceDetection;
+                return new wFaceDetection((Canon.CFRL.FaceDetection*) this.nativePointer);
             }
         }
 
@@ -77,8 +76,7 @@ namespace FRSDKWrapper
         /// </summary>
         public unsafe wFacePartsDetection GetFaceParts()
         {
-            var wFacePartsDetection = new wFacePartsDetection((Canon.CFRL.FacePartsDetection*) ((byte*) this.nativePointer + 20));
-            return wFacePartsDetection;
+            return new wFacePartsDetection((Canon.CFRL.FacePartsDetection*) ((byte*) this.nativePointer + 20));
         }
 
         protected virtual void Dispose(bool disposing)

@@ -40,20 +40,20 @@ namespace FRSDKWrapper
         /// </summary>
         public void op_Assign(ref wERROR_CODE s, wERROR_CODE rhs)
         {
-            var t = 0;
-            var wERROR_CODE = new wERROR_CODE(rhs);
-            var by = false;
+            var cleanup = 0;
+            var copy = new wERROR_CODE(rhs);
+            var assigned = false;
             try
             {
-                t = 1;
-                s = wERROR_CODE;
-                by = true;
+                cleanup = 1;
+                s = copy;
+                assigned = true;
             }
             finally
             {
-                if (!by && (t & 1) != 0)
+                if (!assigned && (cleanup & 1) != 0)
                 {
-                    t &= -2;
+                    cleanup &= -2;
                     ((IDisposable)s).Dispose();
                 }
             }

@@ -40,9 +40,8 @@ namespace FRSDKWrapper
                 {
                     // Native cleanup runs before the delete. Nulling the pointer keeps a second
                     // Dispose from freeing twice.
-                    var ptr = p;
-                    Module1.FaceDetectParameterDestruct(ptr);
-                    Module1.delete(ptr, 16ul);
+                    Module1.FaceDetectParameterDestruct(p);
+                    Module1.delete(p, 16ul);
                     this.nativePointer = null;
                 }
             }
@@ -70,8 +69,7 @@ namespace FRSDKWrapper
         {
             get
             {
-                var wDetectParameter = new wDetectParameter((Canon.CFRL.DetectParameter*) ((byte*) this.nativePointer + 4));
-                return wDetectParameter;
+                return new wDetectParameter((Canon.CFRL.DetectParameter*) ((byte*) this.nativePointer + 4));
             }
             set
             {

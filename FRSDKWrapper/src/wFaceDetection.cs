@@ -34,9 +34,8 @@ namespace FRSDKWrapper
                 {
                     // Native cleanup runs before the delete. Nulling the pointer keeps a second
                     // Dispose from freeing twice.
-                    var ptr = p;
-                    Module1.FaceDetectionDestruct(ptr);
-                    Module1.delete(ptr, 20ul);
+                    Module1.FaceDetectionDestruct(p);
+                    Module1.delete(p, 20ul);
                     this.nativePointer = null;
                 }
             }
@@ -47,8 +46,7 @@ namespace FRSDKWrapper
             get
             {
                 // The rectangle is taken from the start of the face detection block.
-                var wRect = new wRect((Canon.CFRL.Rect*) this.nativePointer);
-                return wRect;
+                return new wRect((Canon.CFRL.Rect*) this.nativePointer);
             }
         }
 

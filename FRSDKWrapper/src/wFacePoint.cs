@@ -25,9 +25,8 @@ namespace FRSDKWrapper
                 {
                     // Native cleanup runs before the delete. Nulling the pointer keeps a second
                     // Dispose from freeing twice.
-                    var ptr = p;
-                    Module1.FacePointDestruct(ptr);
-                    Module1.delete(ptr, 16ul);
+                    Module1.FacePointDestruct(p);
+                    Module1.delete(p, 16ul);
                     this.nativePointer = null;
                 }
             }
@@ -38,8 +37,7 @@ namespace FRSDKWrapper
             get
             {
                 // The point is taken from the start of the face point block.
-                var wPoint = new wPoint((Canon.CFRL.Point*) this.nativePointer);
-                return wPoint;
+                return new wPoint((Canon.CFRL.Point*) this.nativePointer);
             }
         }
 

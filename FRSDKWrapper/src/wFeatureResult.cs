@@ -24,9 +24,8 @@ namespace FRSDKWrapper
                 {
                     // Native cleanup runs before the delete. Nulling the pointer keeps a second
                     // Dispose from freeing twice.
-                    var ptr = p;
-                    Module1.FeatureResultDestruct(ptr);
-                    Module1.delete(ptr, 48ul);
+                    Module1.FeatureResultDestruct(p);
+                    Module1.delete(p, 48ul);
                     this.nativePointer = null;
                 }
             }

@@ -30,9 +30,8 @@ namespace FRSDKWrapper
                 {
                     // Native cleanup runs before the delete. Nulling the pointer keeps a second
                     // Dispose from freeing twice.
-                    var ptr = p;
-                    Module1.ImageDestruct(ptr);
-                    Module1.delete(ptr, 40ul);
+                    Module1.ImageDestruct(p);
+                    Module1.delete(p, 40ul);
                     this.nativePointer = null;
                 }
             }

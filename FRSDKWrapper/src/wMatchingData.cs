@@ -34,9 +34,8 @@ namespace FRSDKWrapper
                 {
                     // Native cleanup runs before the delete. Nulling the pointer keeps a second
                     // Dispose from freeing twice.
-                    var ptr = p;
-                    Module1.MatchingDataDestruct(ptr);
-                    Module1.delete(ptr, 48ul);
+                    Module1.MatchingDataDestruct(p);
+                    Module1.delete(p, 48ul);
                     this.nativePointer = null;
                 }
             }
@@ -60,8 +59,7 @@ namespace FRSDKWrapper
             get
             {
                 // The registration follows the score at the next 8-byte boundary.
-                var wRegistration = new wRegistration((Canon.CFRL.Registration*) ((byte*) this.nativePointer + 8));
-                return wRegistration;
+                return new wRegistration((Canon.CFRL.Registration*) ((byte*) this.nativePointer + 8));
             }
         }
 

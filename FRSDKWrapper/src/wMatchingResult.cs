@@ -35,9 +35,8 @@ namespace FRSDKWrapper
                 {
                     // Native cleanup runs before the delete. Nulling the pointer keeps a second
                     // Dispose from freeing twice.
-                    var ptr = p;
-                    Module1.MatchingResultDestruct(ptr);
-                    Module1.delete(ptr, 48ul);
+                    Module1.MatchingResultDestruct(p);
+                    Module1.delete(p, 48ul);
                     this.nativePointer = null;
                 }
             }
@@ -48,8 +47,7 @@ namespace FRSDKWrapper
             get
             {
                 // The face detection is taken from the start of the matching result block.
-                var wFaceDetection = new wFaceDetection((Canon.CFRL.FaceDetection*) this.nativePointer);
-                return wFaceDetection;
+                return new wFaceDetection((Canon.CFRL.FaceDetection*) this.nativePointer);
             }
         }
 

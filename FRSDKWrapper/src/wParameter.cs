@@ -31,9 +31,8 @@ namespace FRSDKWrapper
                 {
                     // Native cleanup runs before the delete. Nulling the pointer keeps a second
                     // Dispose from freeing twice.
-                    var ptr = p;
-                    Module1.ParameterDestruct(ptr);
-                    Module1.delete(ptr, 48ul);
+                    Module1.ParameterDestruct(p);
+                    Module1.delete(p, 48ul);
                     this.nativePointer = null;
                 }
             }
@@ -60,8 +59,7 @@ namespace FRSDKWrapper
         {
             get
             {
-                var wFaceDetectParameter = new wFaceDetectParameter((Canon.CFRL.FaceDetectParameter*) ((byte*) this.nativePointer + 32));
-                return wFaceDetectParameter;
+                return new wFaceDetectParameter((Canon.CFRL.FaceDetectParameter*) ((byte*) this.nativePointer + 32));
             }
             set
             {

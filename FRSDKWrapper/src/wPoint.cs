@@ -34,9 +34,8 @@ namespace FRSDKWrapper
                 {
                     // Native cleanup runs before the delete. Nulling the pointer makes repeated
                     // Dispose or finalization a no-op.
-                    var ptr = p;
-                    Module1.PointDestruct(ptr);
-                    Module1.delete(ptr, 8ul);
+                    Module1.PointDestruct(p);
+                    Module1.delete(p, 8ul);
                     this.nativePointer = null;
                 }
             }

@@ -34,9 +34,8 @@ namespace FRSDKWrapper
                 {
                     // Native cleanup runs before the delete. Nulling the pointer makes repeated
                     // Dispose or finalization a no-op.
-                    var ptr = p;
-                    Module1.RectDestruct(ptr);
-                    Module1.delete(ptr, 16ul);
+                    Module1.RectDestruct(p);
+                    Module1.delete(p, 16ul);
                     this.nativePointer = null;
                 }
             }

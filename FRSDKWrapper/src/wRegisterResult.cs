@@ -32,9 +32,8 @@ namespace FRSDKWrapper
                 var p = this.nativePointer;
                 if (p != null)
                 {
-                    var ptr = p;
-                    Module1.RegisterResultDestruct(ptr);
-                    Module1.delete(ptr, 144ul);
+                    Module1.RegisterResultDestruct(p);
+                    Module1.delete(p, 144ul);
                     this.nativePointer = null;
                 }
             }
@@ -46,8 +45,7 @@ namespace FRSDKWrapper
             {
                 // Each get builds a new wDetectResult with its own 104-byte block from the start
                 // of this one. The caller should dispose it.
-                var wDetectResult = new wDetectResult((Canon.CFRL.DetectResult*) this.nativePointer);
-                return wDetectResult;
+                return new wDetectResult((Canon.CFRL.DetectResult*) this.nativePointer);
             }
             set
             {
@@ -62,8 +60,7 @@ namespace FRSDKWrapper
             get
             {
                 // The registration follows the 104-byte detect result.
-                var wRegistration = new wRegistration((Canon.CFRL.Registration*) ((byte*) this.nativePointer + 104));
-                return wRegistration;
+                return new wRegistration((Canon.CFRL.Registration*) ((byte*) this.nativePointer + 104));
             }
         }
 

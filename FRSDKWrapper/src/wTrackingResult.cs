@@ -25,9 +25,8 @@ namespace FRSDKWrapper
                 {
                     // Native cleanup runs before the delete. Nulling the pointer keeps a second
                     // Dispose from freeing twice.
-                    var ptr = p;
-                    Module1.TrackingResultDestruct(ptr);
-                    Module1.delete(ptr, 136ul);
+                    Module1.TrackingResultDestruct(p);
+                    Module1.delete(p, 136ul);
                     this.nativePointer = null;
                 }
             }

@@ -59,11 +59,11 @@ namespace Atd1.Tests
 
             // The follow and lose rules run in the native half; DetectData's result is WPF's.
             fixed (byte* p = Frame(32, 38, 120, 160, 220))
-                Assert.True(Module1.TrackerTrack(tracker.obj, p, W, H));
-            Assert.Equal(32, tracker.obj->X);
-            Assert.Equal(38, tracker.obj->Y);
+                Assert.True(Module1.TrackerTrack(tracker.nativePointer, p, W, H));
+            Assert.Equal(32, tracker.nativePointer->X);
+            Assert.Equal(38, tracker.nativePointer->Y);
             fixed (byte* p = Frame(32, 38, 60, 200, 60))
-                Assert.False(Module1.TrackerTrack(tracker.obj, p, W, H));
+                Assert.False(Module1.TrackerTrack(tracker.nativePointer, p, W, H));
             Assert.True(tracker.Fail(W, H));
         }
 

@@ -13,7 +13,7 @@ namespace Atd1TrackerCpp
         public DetectResult Result;
         public bool isResetAtFixedTime;
 
-        internal unsafe CvTracker* obj;
+        internal unsafe CvTracker* nativePointer;
 
         public int resetIntervalFrame;
 
@@ -35,33 +35,33 @@ namespace Atd1TrackerCpp
             this.width = 0;
             this.height = 0;
             // The 352-byte block is freed here only if the call below throws; on success it
-            // belongs to obj until ReleaseTracker.
+            // belongs to nativePointer until ReleaseTracker.
             CvTracker* ptr = (CvTracker*)Module1.@new(352uL);
-            bool flag = false;
-            CvTracker* obj;
+            bool constructed = false;
+            CvTracker* tracker;
             try
             {
                 if (ptr == null)
                 {
-                    // If allocation returned null, obj stays null.
-                    obj = null;
+                    // If allocation returned null, tracker stays null.
+                    tracker = null;
                 }
                 else
                 {
                     // This path passes the fixed thresholds 0.5 and 0.1 and leaves the fixed-time
                     // reset off.
-                    obj = Module1.CvTrackerConstruct(ptr, 0.5, 0.1);
+                    tracker = Module1.CvTrackerConstruct(ptr, 0.5, 0.1);
                 }
-                flag = true;
+                constructed = true;
             }
             finally
             {
-                if (!flag)
+                if (!constructed)
                 {
-                    Module1.delete((void*)ptr, 352uL);
+                    Module1.delete(ptr, 352uL);
                 }
             }
-            this.obj = obj;
+            this.nativePointer = tracker;
             this.isResetAtFixedTime = false;
             this.resetIntervalFrame = 54000;
         }
@@ -76,30 +76,30 @@ namespace Atd1TrackerCpp
             this.minSkinRatio = 1.0 - _maxNotSkinRatio;
             this.isResetAtFixedTime = _isResetAtFixedTime;
             this.resetIntervalFrame = 54000;
-            // The block is freed only if the call below throws; otherwise obj owns it.
+            // The block is freed only if the call below throws; otherwise nativePointer owns it.
             CvTracker* ptr = (CvTracker*)Module1.@new(352uL);
-            bool flag = false;
-            CvTracker* obj;
+            bool constructed = false;
+            CvTracker* tracker;
             try
             {
                 if (ptr == null)
                 {
-                    obj = null;
+                    tracker = null;
                 }
                 else
                 {
-                    obj = Module1.CvTrackerConstruct(ptr, _minHistDist, 1.0 - _maxNotSkinRatio);
+                    tracker = Module1.CvTrackerConstruct(ptr, _minHistDist, 1.0 - _maxNotSkinRatio);
                 }
-                flag = true;
+                constructed = true;
             }
             finally
             {
-                if (!flag)
+                if (!constructed)
                 {
-                    Module1.delete((void*)ptr, 352uL);
+                    Module1.delete(ptr, 352uL);
                 }
             }
-            this.obj = obj;
+            this.nativePointer = tracker;
         }
 
         ~Atd1Tracker()
@@ -109,15 +109,14 @@ namespace Atd1TrackerCpp
 
         private unsafe void ReleaseTracker()
         {
-            // obj is nulled after release, so Dispose followed by the finalizer frees the block
+            // nativePointer is nulled after release, so Dispose followed by the finalizer frees the block
             // once.
-            CvTracker* ptr = this.obj;
+            CvTracker* ptr = this.nativePointer;
             if (ptr != null)
             {
-                CvTracker* value = ptr;
-                Module1.CvTrackerDestruct(value);
-                Module1.delete((void*)value, 352uL);
-                this.obj = null;
+                Module1.CvTrackerDestruct(ptr);
+                Module1.delete(ptr, 352uL);
+                this.nativePointer = null;
             }
         }
 
@@ -138,7 +137,7 @@ namespace Atd1TrackerCpp
         /// </summary>
         public unsafe bool Fail(int w, int h)
         {
-            if (*(byte*)this.obj != 0)
+            if (this.nativePointer->Tracking != 0)
             {
                 if (this.Valid(w, h))
                 {
@@ -202,7 +201,7 @@ namespace Atd1TrackerCpp
             bool tracking;
             fixed (byte* p = bgr24)
             {
-                tracking = Module1.TrackerStart(this.obj, p, w, h, face.X, face.Y, face.Width, face.Height);
+                tracking = Module1.TrackerStart(this.nativePointer, p, w, h, face.X, face.Y, face.Width, face.Height);
             }
             this.width = w;
             this.height = h;
@@ -224,7 +223,7 @@ namespace Atd1TrackerCpp
             bool tracking;
             fixed (byte* p = bgr24)
             {
-                tracking = Module1.TrackerTrack(this.obj, p, w, h);
+                tracking = Module1.TrackerTrack(this.nativePointer, p, w, h);
             }
             this.processed++;
             if (!tracking)
@@ -252,7 +251,7 @@ namespace Atd1TrackerCpp
         {
             get
             {
-                return new Rectangle(this.obj->X, this.obj->Y, this.obj->Width, this.obj->Height);
+                return new Rectangle(this.nativePointer->X, this.nativePointer->Y, this.nativePointer->Width, this.nativePointer->Height);
             }
         }
 

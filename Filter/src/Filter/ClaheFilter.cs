@@ -8,7 +8,7 @@ namespace Filter
     /// </summary>
     public class ClaheFilter : IDisposable
     {
-        private unsafe ClaheWrapper* w;
+        private unsafe ClaheWrapper* nativePointer;
 
         //
         // Methods
@@ -16,30 +16,30 @@ namespace Filter
         public unsafe ClaheFilter()
         {
             // The 16-byte block is freed here only if the call below throws; a null allocation
-            // leaves w null.
-            ClaheWrapper* ptr = (ClaheWrapper*)Module1.@new(unchecked ((ulong)(0x10)));
-            bool flag = false;
-            ClaheWrapper* value;
+            // leaves nativePointer null.
+            ClaheWrapper* ptr = (ClaheWrapper*)Module1.@new(16ul);
+            bool constructed = false;
+            ClaheWrapper* clahe;
             try
             {
                 if (ptr == null)
                 {
-                    value = null;
+                    clahe = null;
                 }
                 else
                 {
-                    value = Module1.ClaheWrapperConstruct(ptr);
+                    clahe = Module1.ClaheWrapperConstruct(ptr);
                 }
-                flag = true;
+                constructed = true;
             }
             finally
             {
-                if (!flag)
+                if (!constructed)
                 {
-                    Module1.delete(ptr, unchecked ((ulong)(0x10)));
+                    Module1.delete(ptr, 16ul);
                 }
             }
-            this.w = value;
+            this.nativePointer = clahe;
         }
 
         /// <summary>
@@ -49,7 +49,7 @@ namespace Filter
         {
             fixed (byte* p = bgr24)
             {
-                Module1.ClaheApply(this.w, p, width, height);
+                Module1.ClaheApply(this.nativePointer, p, width, height);
             }
         }
 
@@ -59,12 +59,12 @@ namespace Filter
         }
 
         /// <summary>
-        /// Frees the block; w is nulled so Dispose followed by the finalizer frees it once.
+        /// Frees the block; nativePointer is nulled so Dispose followed by the finalizer frees it once.
         /// </summary>
         protected virtual unsafe void Dispose(bool disposing)
         {
-            Module1.delete(this.w, unchecked ((ulong)(0x10)));
-            this.w = null;
+            Module1.delete(this.nativePointer, 16ul);
+            this.nativePointer = null;
         }
 
         public void Dispose()
