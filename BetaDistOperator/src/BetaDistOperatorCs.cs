@@ -86,9 +86,7 @@ namespace BetaDistOperator
             // Returns the parameters of the component with the larger mixing weight; on a tie
             // IndexOf picks the first one.
             var argmaxind = Array.IndexOf(xi, xi.Max());
-            var ret = alphabeta[argmaxind];
-
-            return ret;
+            return alphabeta[argmaxind];
         }
 
 
@@ -180,8 +178,7 @@ namespace BetaDistOperator
             var f = new Func<double, double>((y) => AdvancedMath.Psi(y) - x); 
             // The search is limited to the interval [1e-5, 1000]; if no root lies in that bracket,
             // FindZero may throw, and nothing here catches it.
-            var z0 = FunctionMath.FindZero(f, Meta.Numerics.Interval.FromEndpoints(Math.Pow(10, -5), 1000));
-            return z0;
+            return FunctionMath.FindZero(f, Meta.Numerics.Interval.FromEndpoints(Math.Pow(10, -5), 1000));
         }
 
         static private double WeightedAverage(double[] p1, double[] p2)
@@ -335,11 +332,9 @@ namespace BetaDistOperator
             // Minimizes the squared gap between the shifted density at point[0] and the target
             // point[1] over [start, end]; the best shift is returned even when no exact match
             // exists.
-            var ret = FunctionMath.FindMinimum(
+            return FunctionMath.FindMinimum(
                 shiftt => Math.Pow(point[1] - (BetaDist(new double[]{newAlpha(shiftt), newBeta(shiftt)})(point[0])), 2), 
                 Meta.Numerics.Interval.FromEndpoints(start, end)).Location;
-
-            return ret;
         }
 
         /// <summary>
@@ -443,8 +438,7 @@ namespace BetaDistOperator
             var f = new Func<double, double>((x) => y - BetaDist(betaParam)(x));
             // FindZero needs y to be crossed within [start, end]; exceptions are not caught here,
             // unlike the cross-point methods.
-            var z0 = FunctionMath.FindZero(f, Meta.Numerics.Interval.FromEndpoints(start, end));
-            return z0;
+            return FunctionMath.FindZero(f, Meta.Numerics.Interval.FromEndpoints(start, end));
         }
     }
 }

@@ -346,8 +346,7 @@ namespace Atd1Agent.Views
 
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
         {
-            var values = ((string) value).Split(' ');
-            return values;
+            return ((string) value).Split(' ');
         }
     }//FaceRectToColorConverter
 

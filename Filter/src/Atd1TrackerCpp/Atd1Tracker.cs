@@ -26,9 +26,6 @@ namespace Atd1TrackerCpp
 
         private int height;
 
-        //
-        // Methods
-        //
         private unsafe Atd1Tracker() 
         {
             this.processed = 0;

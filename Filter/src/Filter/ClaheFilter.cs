@@ -10,9 +10,6 @@ namespace Filter
     {
         private unsafe ClaheWrapper* nativePointer;
 
-        //
-        // Methods
-        //
         public unsafe ClaheFilter()
         {
             // The 16-byte block is freed here only if the call below throws; a null allocation

@@ -7,9 +7,6 @@ namespace Filter
     /// </summary>
     public class ResizeFilter : IDisposable
     {
-        //
-        // Methods
-        //
         public ResizeFilter()
         {
         }
