@@ -17,15 +17,13 @@ namespace FRSDKWrapper
         public unsafe wFaceRecognition(Canon.CFRL.FaceRecognition* p)
         {
             // The block is freshly allocated, and p is not stored.
-            var faceRecognition = (Canon.CFRL.FaceRecognition*) Module1.@new(1ul);
-            this.nativePointer = faceRecognition;
+            this.nativePointer = (Canon.CFRL.FaceRecognition*) Module1.@new(1ul);
         }
 
         public unsafe wFaceRecognition()
         {
             this.isResponsible = true;
-            var faceRecognition = (Canon.CFRL.FaceRecognition*) Module1.@new(1ul);
-            this.nativePointer = faceRecognition;
+            this.nativePointer = (Canon.CFRL.FaceRecognition*) Module1.@new(1ul);
         }
 
         ~wFaceRecognition()
